@@ -1,0 +1,173 @@
+namespace Model1TimeLimited
+{
+    using ILOG.CPLEX;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+
+    internal class Program
+    {
+        /// <summary>
+        /// For each instance: solve the full model for at most an hour, build each processor's job
+        /// list from its solution, then solve the restricted model in the time that remains.
+        /// </summary>
+        private static void Main(string[] args)
+        {
+            StreamWriter file = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimitedfirstpartexcel.txt");
+            StreamWriter writer2 = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimitedexcel.txt");
+            StreamWriter writer3 = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimit.txt");
+
+            for (int instancenumber = 1; instancenumber <= 16; instancenumber++)
+            {
+                DateTime now = System.DateTime.Now;
+                string path = @"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber;
+
+                TextReader reader = new StreamReader(path + "\\param.txt");
+                string text = "";
+                text = reader.ReadLine();
+                text = reader.ReadLine();
+                text = reader.ReadLine();
+                int I = int.Parse(text);
+                text = reader.ReadLine();
+                int J = int.Parse(text);
+                text = reader.ReadLine();
+                int K = int.Parse(text);
+                text = reader.ReadLine();
+                double V = double.Parse(text);
+
+                TimeLimited timelimited = new TimeLimited(@"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber);
+                Cplex.Status status = timelimited.SolveModel();
+                double[,,] array = new double[timelimited.I, timelimited.J, timelimited.K];
+                // The result needs an incumbent; if the full model found no feasible solution,
+                // GetValue throws.
+                array = timelimited.GetXijVariables();
+
+                for (int i = 0; i < timelimited.I; i++)
+                {
+                    for (int j = 0; j < timelimited.J; j++)
+                    {
+                        for (int k = 0; k < timelimited.K; k++)
+                        {
+                            if (array[i, j, k] > 0.1)
+                            {
+                                Console.WriteLine("X_" + i + "_" + j + "_" + k + ": " + array[i, j, k]);
+                            }
+                        }
+                    }
+                }
+               
+                DateTime finish = System.DateTime.Now;
+                // A tick is 100 ns, so dividing by 1e7 gives seconds.
+                double duration = Convert.ToDouble(finish.Ticks - now.Ticks) / 10000000.0;
+                file.WriteLine("P" + timelimited.J + timelimited.I + timelimited.K + "_" + instancenumber + "\t" + timelimited.GetObjectiveValueofModel() + "\t" + timelimited.GetBestObj() +  "\t" +  timelimited.GetGap() * 100 +  "\t"  + duration);
+                timelimited.EndModel();
+
+
+                List<int>[] jobs;
+                jobs = new List<int>[I];
+                for (int j = 0; j < I; j++)
+                {
+                    jobs[j] = new List<int>();
+                }
+                for (int i = 0; i < timelimited.I; i++)
+                {
+                    for (int j = 0; j < timelimited.J; j++)
+                    {
+                        for (int k = 0; k < timelimited.K; k++)
+                        {
+                            // Any positive value counts, so LP noise near zero would add a job to
+                            // a processor; the printout above uses 0.1 instead.
+                            if (array[i, j, k] > 0)
+                            {
+                                jobs[i].Add(j);
+                            }
+                        }
+                    }
+                }
+
+
+                // Passing true adds the valid3 cuts to the restricted model.
+                PartialModel partialmodel = new PartialModel(@"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber, jobs, duration,true);
+                status = partialmodel.SolveModel();
+
+                if (status == Cplex.Status.Optimal)
+                {
+                    Console.WriteLine(status.ToString());
+                    Console.WriteLine("obj: " + partialmodel.GetObjectiveValueofModel());
+
+                    DateTime finishfirst = System.DateTime.Now;
+                    // Counted from the start of the instance, so this time includes the full
+                    // solve.
+                    double firstduration = Convert.ToDouble(finishfirst.Ticks - now.Ticks) / 10000000.0;
+                    Console.WriteLine("duration: " + firstduration);
+
+                    Console.WriteLine("Ins" + instancenumber + "__ended _____NEXT RUN");
+                    Console.WriteLine("______________________________________________");
+
+                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
+                    writer3.WriteLine("optimal solution found");
+                    writer3.WriteLine("duration: " + firstduration);
+                    writer3.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
+                    writer3.WriteLine("bestbound: " + partialmodel.GetBestObj());
+                    writer3.WriteLine("______________________________________________");
+
+                    writer2.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() +  "\t" + partialmodel.GetGap() * 100 +  "\t" + firstduration);
+
+                }
+
+
+                else if (status == Cplex.Status.Infeasible)
+                {
+
+                    Console.WriteLine("not feasible");
+                    DateTime finishfirst = System.DateTime.Now;
+                    double firstduration = Convert.ToDouble(finishfirst.Ticks - now.Ticks) / 10000000.0;
+
+                    Console.WriteLine("______________________________________________");
+
+                    writer2.WriteLine("Ins" + instancenumber + "__ended ");
+                    writer2.WriteLine("infeasible");
+                    writer2.WriteLine("______________________________________________");
+
+                }
+
+                else
+                {
+                    Console.WriteLine("timelimit hit");
+
+                    DateTime finishfirst = System.DateTime.Now;
+                    double firstduration = Convert.ToDouble(finishfirst.Ticks - now.Ticks) / 10000000.0;
+                    Console.WriteLine("duration: " + firstduration);
+
+                    Console.WriteLine("Ins" + instancenumber + "__ended _____NEXT RUN");
+                    Console.WriteLine("______________________________________________");
+
+                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
+                    writer3.WriteLine("timelimit hit");
+                    file.WriteLine("duration: " + firstduration);
+                    writer3.WriteLine("gap" + partialmodel.GetGap());
+                    writer3.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
+                    writer3.WriteLine("bestbound: " + partialmodel.GetBestObj());
+
+                    writer3.WriteLine("______________________________________________");
+
+                    writer2.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() + "\t" + partialmodel.GetGap() * 100 +  "\t"   + firstduration);
+
+                }
+                file.Flush();
+                writer2.Flush();
+                // writer3 is flushed only when it is closed at the end, so its output is lost if a
+                // later instance throws.
+                partialmodel.EndModel();
+
+            }
+            file.Close();
+            writer2.Close();
+            writer3.Close();
+            Console.ReadKey();
+        }
+   
+       
+     
+    }
+}
