@@ -107,7 +107,7 @@ namespace TalviVio
         
         private void InitializeParameters(string path)
         {
-            TextReader txtR = new StreamReader(path + "\\param.txt");
+            TextReader txtR = new StreamReader(path + "/param.txt");
             string line = "";
 
             // param.txt order: deltaS, maxp, I, J, K, V, one value per line. deltaS serves as the
@@ -125,7 +125,7 @@ namespace TalviVio
             line = txtR.ReadLine();
             V = Double.Parse(line);
             Vj = new double[J];
-            txtR = new StreamReader(path + "\\jobsize.txt");
+            txtR = new StreamReader(path + "/jobsize.txt");
             line = "";
             for (int j = 0; j < J; j++)
             {
@@ -133,7 +133,7 @@ namespace TalviVio
                 Vj[j] = (double.Parse(line));
             }
             rj = new double[J];
-            txtR = new StreamReader(path + "\\readytime.txt");
+            txtR = new StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < J; j++)
             {
@@ -141,14 +141,14 @@ namespace TalviVio
                 rj[j] = (double.Parse(line));
             }
             ej = new double[J];
-            txtR = new StreamReader(path + "\\earlypenalty.txt");
+            txtR = new StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int j = 0; j < J; j++)
             {
                 line = txtR.ReadLine();
                 ej[j] = (double.Parse(line));
             }
-            txtR = new StreamReader(path + "\\tardypenalty.txt");
+            txtR = new StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
             for (int j = 0; j < J; j++)
             {
@@ -156,21 +156,21 @@ namespace TalviVio
                 tj[j] = (double.Parse(line));
             }
             Pj = new double[J];
-            txtR = new StreamReader(path + "\\ProcessingTime.txt");
+            txtR = new StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR.ReadLine();
                 Pj[j] = (double.Parse(line));
             }
             dj = new double[J];
-            TextReader txtR2 = new StreamReader(path + "\\DueDate.txt");
+            TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR2.ReadLine();
                 dj[j] = (double.Parse(line));
             }
             deltaK = new double[K];
-            TextReader txtR3 = new StreamReader(path + "\\DelDates.txt");
+            TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
             for (int j = 0; j < K; j++)
             {
                 line = txtR3.ReadLine();

@@ -7,9 +7,9 @@ namespace TalviVio
     {
         static void Main(string[] args)
         {
-            StreamWriter resultfile = new StreamWriter(@"C:\Users\jdoe\Desktop\resultarne.txt");
-            StreamWriter resultexcelfile = new StreamWriter(@"C:\Users\jdoe\Desktop\resultarneexcel.txt");
-            StreamWriter resultexcelFIRSTPARTfile = new StreamWriter(@"C:\Users\jdoe\Desktop\resultarnefirstpartexcel.txt");
+            StreamWriter resultfile = new StreamWriter(@"resultarne.txt");
+            StreamWriter resultexcelfile = new StreamWriter(@"resultarneexcel.txt");
+            StreamWriter resultexcelFIRSTPARTfile = new StreamWriter(@"resultarnefirstpartexcel.txt");
             // Instances are read from folders Ins1 through Ins16; a missing folder stops the whole
             // batch.
             for (int run = 1; run <= 16; run++)
@@ -24,8 +24,8 @@ namespace TalviVio
                 resultfile.WriteLine("valid 3   :" + valid3);
                 DateTime start = DateTime.Now;
                 string path;
-                path = @"C:\Users\jdoe\Desktop\Instances\Ins" + run;
-                TextReader parametersdoc = new StreamReader(path + @"\param.txt");
+                path = @"Instances/Ins" + run;
+                TextReader parametersdoc = new StreamReader(path + @"/param.txt");
                 string line = "";
                 // The first two lines of param.txt are skipped; the third onward give items, jobs,
                 // machines and the overtime limit, in that order.
@@ -93,7 +93,7 @@ namespace TalviVio
                 }
                 // The restricted model receives the machine lists and the time already spent, so
                 // it may only assign each item to machines the first solve chose.
-                PartialModel PartModel = new PartialModel(@"C:\Users\jdoe\Desktop\Instances\Ins" + run, Mi, runingTime);
+                PartialModel PartModel = new PartialModel(@"Instances/Ins" + run, Mi, runingTime);
                 status = PartModel.SolveModel();
                 // Only Optimal and Infeasible are told apart; every other status, including
                 // feasible but unproven, is logged as a time limit hit.

@@ -72,7 +72,7 @@ namespace TalviVio
         {
             // The first two lines of param.txt are skipped, so the counts I, J and K must come on
             // lines three to five. PartialModel reads deltaS and maxp from those first two lines.
-            TextReader txtR = new StreamReader(path + "\\param.txt");
+            TextReader txtR = new StreamReader(path + "/param.txt");
             string line = "";
 
             line = txtR.ReadLine();
@@ -87,28 +87,28 @@ namespace TalviVio
             Pj = new double[J];
             // Each data file needs at least J lines, or K lines for DelDates.txt, of numbers that
             // double.Parse can read. A short file gives a null line and Parse throws.
-            txtR = new StreamReader(path + "\\ProcessingTime.txt");
+            txtR = new StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR.ReadLine();
                 Pj[j] = (double.Parse(line));
             }
             dj = new double[J];
-            TextReader txtR2 = new StreamReader(path + "\\DueDate.txt");
+            TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR2.ReadLine();
                 dj[j] = (double.Parse(line));
             }
             deltaK = new double[K];
-            TextReader txtR3 = new StreamReader(path + "\\DelDates.txt");
+            TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
             for (int j = 0; j < K; j++)
             {
                 line = txtR3.ReadLine();
                 deltaK[j] = (double.Parse(line));
             }
             rj = new double[J];
-            txtR = new StreamReader(path + "\\readytime.txt");
+            txtR = new StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < J; j++)
             {

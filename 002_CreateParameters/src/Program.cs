@@ -22,11 +22,11 @@ namespace CreateParameters
             for (int m = 0; m < 10; m++)
             {
 
-                string path = @"C:\Users\User\Desktop\Sets\Set" + (m + 1);
+                string path = @"Sets/Set" + (m + 1);
                 System.IO.Directory.CreateDirectory(path);
                 // Index file lists one row per instance with its grid values, in the nesting order
                 // of the loops.
-                System.IO.StreamWriter InstanceNo = new StreamWriter(path + @"\Instances.txt");
+                System.IO.StreamWriter InstanceNo = new StreamWriter(path + @"/Instances.txt");
                 InstanceNo.WriteLine("InsNo   Job   Machine DelDates Utilization Alpha Gamma");
                 // j numbers instances within a set; each set writes 1 * 2 * 2 * 2 * 2 * 1 = 16
                 // instances.
@@ -203,40 +203,40 @@ namespace CreateParameters
                                         // Row columns follow the header: n, K, T, MFT/TPT, CDD,
                                         // DR.
                                         InstanceNo.WriteLine("Ins" + (j) + "  " + (N) + "  " + K + "  " + Td + "  " + Mtf + "  " + Cdd + "  " + Dr);
-                                        System.IO.Directory.CreateDirectory(path + @"\Ins" + (j));
-                                        StreamWriter sw = new StreamWriter(path + @"\Ins" + (j) + @"\earlypenalty.txt");
+                                        System.IO.Directory.CreateDirectory(path + @"/Ins" + (j));
+                                        StreamWriter sw = new StreamWriter(path + @"/Ins" + (j) + @"/earlypenalty.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(Alpha[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\tardypenalty.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/tardypenalty.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(Gamma[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\tardypenalty.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/tardypenalty.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(Gamma[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\DelDates.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/DelDates.txt");
                                         for (int p = 0; p < Td; p++)
                                             sw.WriteLine(d[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\DueDate.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/DueDate.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(DueDate[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\jobsize.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/jobsize.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(temp[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\ProcessingTime.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/ProcessingTime.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(Delta[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\readytime.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/readytime.txt");
                                         for (int p = 0; p < N; p++)
                                             sw.WriteLine(Ready[p]);
                                         sw.Close();
-                                        sw = new StreamWriter(path + @"\Ins" + (j) + @"\param.txt");
+                                        sw = new StreamWriter(path + @"/Ins" + (j) + @"/param.txt");
                                         // param.txt order is TaT, largest processing time, K, N,
                                         // Td, TPT; readers depend on this line order.
                                         sw.WriteLine(TaT);
@@ -246,7 +246,7 @@ namespace CreateParameters
                                         sw.WriteLine(Td);
                                         sw.WriteLine(TPT);
                                         sw.Close();
-                                        path = @"C:\Users\User\Desktop\Sets\Set" + (m + 1);
+                                        path = @"Sets/Set" + (m + 1);
                                         j++;
                                     }
                                 }

@@ -132,7 +132,7 @@ namespace Model1
             this.Vj = new double[JobCount];
             // Each file holds one number per line in job order. A short file makes ReadLine return
             // null and double.Parse throw. Parsing uses the current culture's decimal separator.
-            System.IO.TextReader textReaderVj = new System.IO.StreamReader(path + "\\jobsize.txt");
+            System.IO.TextReader textReaderVj = new System.IO.StreamReader(path + "/jobsize.txt");
 
             string strVj = "";
             for (int j = 0; j < JobCount; j++)
@@ -144,7 +144,7 @@ namespace Model1
             }
 
             this.rj = new double[JobCount];
-            System.IO.TextReader textReaderrj = new System.IO.StreamReader(path + "\\readytime.txt");
+            System.IO.TextReader textReaderrj = new System.IO.StreamReader(path + "/readytime.txt");
 
 
             string strrj = "";
@@ -156,7 +156,7 @@ namespace Model1
             }
 
             this.ej = new double[JobCount];
-            System.IO.TextReader textReaderej = new System.IO.StreamReader(path + "\\earlypenalty.txt");
+            System.IO.TextReader textReaderej = new System.IO.StreamReader(path + "/earlypenalty.txt");
 
 
             string strej = "";
@@ -168,7 +168,7 @@ namespace Model1
             }
 
             // This reuses the early-penalty reader variable and string for the tardy file.
-            textReaderej = new System.IO.StreamReader(path + "\\tardypenalty.txt");
+            textReaderej = new System.IO.StreamReader(path + "/tardypenalty.txt");
 
             this.tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
@@ -180,7 +180,7 @@ namespace Model1
 
 
             this.Pj = new double[JobCount];
-            System.IO.TextReader textReaderPj = new System.IO.StreamReader(path + "\\ProcessingTime.txt");
+            System.IO.TextReader textReaderPj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
 
             string strPj = "";
             for (int j = 0; j < JobCount; j++)
@@ -192,7 +192,7 @@ namespace Model1
 
 
             this.dj = new double[JobCount];
-            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(path + "\\DueDate.txt");
+            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(path + "/DueDate.txt");
 
             string strdj = "";
             for (int j = 0; j < JobCount; j++)
@@ -205,7 +205,7 @@ namespace Model1
             this.deltaK = new double[DeliveryCount];
             // There is one line per delivery slot, giving the delivery time deltaK[k] of that
             // slot.
-            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(path + "\\DelDates.txt");
+            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
 
             string strdeltaK = "";
             for (int k = 0; k < DeliveryCount; k++)

@@ -128,7 +128,7 @@ namespace Model1
             this.Vj = new double[JobCount];
             // One number per line in job order. A short file makes ReadLine return null and
             // double.Parse throw.
-            System.IO.TextReader textReaderVj = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\jobsize.txt");
+            System.IO.TextReader textReaderVj = new System.IO.StreamReader(@"Instances/Ins5/jobsize.txt");
 
             string strVj = "";
             for (int j = 0; j < JobCount; j++)
@@ -140,7 +140,7 @@ namespace Model1
             }
 
             this.rj = new double[JobCount];
-            System.IO.TextReader textReaderrj = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\readytime.txt");
+            System.IO.TextReader textReaderrj = new System.IO.StreamReader(@"Instances/Ins5/readytime.txt");
 
 
             string strrj = "";
@@ -152,7 +152,7 @@ namespace Model1
             }
 
             this.ej = new double[JobCount];
-            System.IO.TextReader textReaderej = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\earlypenalty.txt");
+            System.IO.TextReader textReaderej = new System.IO.StreamReader(@"Instances/Ins5/earlypenalty.txt");
 
             string strej = "";
             for (int j = 0; j < JobCount; j++)
@@ -163,7 +163,7 @@ namespace Model1
             }
 
             // This reuses the early-penalty reader variable for the tardy file.
-            textReaderej = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\tardypenalty.txt");
+            textReaderej = new System.IO.StreamReader(@"Instances/Ins5/tardypenalty.txt");
 
             this.tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
@@ -175,7 +175,7 @@ namespace Model1
 
 
             this.Pj = new double[JobCount];
-            System.IO.TextReader textReaderPj = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\ProcessingTime.txt");
+            System.IO.TextReader textReaderPj = new System.IO.StreamReader(@"Instances/Ins5/ProcessingTime.txt");
 
             string strPj = "";
             for (int j = 0; j < JobCount; j++)
@@ -187,7 +187,7 @@ namespace Model1
 
 
             this.dj = new double[JobCount];
-            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\DueDate.txt");
+            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(@"Instances/Ins5/DueDate.txt");
 
             string strdj = "";
             for (int j = 0; j < JobCount; j++)
@@ -199,7 +199,7 @@ namespace Model1
 
             this.deltaK = new double[DeliveryCount];
             // There is one line per slot, giving deltaK[k].
-            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(@"C:\Users\brinotia\Desktop\Instances\Ins5\DelDates.txt");
+            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(@"Instances/Ins5/DelDates.txt");
 
             string strdeltaK = "";
             for (int k = 0; k < DeliveryCount; k++)

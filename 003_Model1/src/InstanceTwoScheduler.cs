@@ -96,7 +96,7 @@ namespace Model1
 
             Vj = new double[JobCount];
 
-            TextReader readFile = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\jobsize.txt");
+            TextReader readFile = new StreamReader("Instances/Ins2/jobsize.txt");
             string readLine = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -107,7 +107,7 @@ namespace Model1
             }
 
             rj = new double[JobCount];
-            readFile = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\readytime.txt");
+            readFile = new StreamReader("Instances/Ins2/readytime.txt");
             readLine = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -116,7 +116,7 @@ namespace Model1
             }
 
             ej = new double[JobCount];
-            readFile = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\earlypenalty.txt");
+            readFile = new StreamReader("Instances/Ins2/earlypenalty.txt");
             readLine = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -124,7 +124,7 @@ namespace Model1
                 ej[j] = Double.Parse(readLine);
             }
 
-            readFile = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\tardypenalty.txt");
+            readFile = new StreamReader("Instances/Ins2/tardypenalty.txt");
             tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
             {
@@ -133,7 +133,7 @@ namespace Model1
             }
 
             Pj = new double[JobCount];
-            readFile = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\ProcessingTime.txt");
+            readFile = new StreamReader("Instances/Ins2/ProcessingTime.txt");
 
             for (int j = 0; j < JobCount; j++)
             {
@@ -142,7 +142,7 @@ namespace Model1
             }
 
             dj = new double[JobCount];
-            TextReader readFile1 = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\DueDate.txt");
+            TextReader readFile1 = new StreamReader("Instances/Ins2/DueDate.txt");
             for (int j = 0; j < JobCount; j++)
             {
                 readLine = readFile1.ReadLine();
@@ -150,7 +150,7 @@ namespace Model1
             }
 
             deltaK = new double[DeliveryCount];
-            TextReader readFile2 = new StreamReader("C:\\Users\\brinotia\\Desktop\\Instances\\Ins2\\DelDates.txt");
+            TextReader readFile2 = new StreamReader("Instances/Ins2/DelDates.txt");
             for (int k = 0; k < DeliveryCount; k++)
             {
                 readLine = readFile2.ReadLine();

@@ -168,7 +168,7 @@ namespace Model1
         private void InitializeParameters(string path)
         {
             // param.txt line order is fixed: deltaS, maxp, vehicles, jobs, dates, capacity V.
-            System.IO.TextReader fileI = new System.IO.StreamReader(path + "\\param.txt");
+            System.IO.TextReader fileI = new System.IO.StreamReader(path + "/param.txt");
             string line = "";
             line = fileI.ReadLine();
             deltaS = double.Parse(line);
@@ -183,7 +183,7 @@ namespace Model1
             line = fileI.ReadLine();
             V = double.Parse(line);
             Vj = new double[JobCount];
-            System.IO.TextReader fileVj = new System.IO.StreamReader(path + "\\jobsize.txt");
+            System.IO.TextReader fileVj = new System.IO.StreamReader(path + "/jobsize.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -192,7 +192,7 @@ namespace Model1
             }
 
             rj = new double[JobCount];
-            System.IO.TextReader filerj = new System.IO.StreamReader(path + "\\readytime.txt");
+            System.IO.TextReader filerj = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -201,7 +201,7 @@ namespace Model1
             }
 
             ej = new double[JobCount];
-            System.IO.TextReader fileej = new System.IO.StreamReader(path + "\\earlypenalty.txt");
+            System.IO.TextReader fileej = new System.IO.StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -209,7 +209,7 @@ namespace Model1
                 ej[j] = double.Parse(line);
             }
 
-            System.IO.TextReader filetj = new System.IO.StreamReader(path + "\\tardypenalty.txt");
+            System.IO.TextReader filetj = new System.IO.StreamReader(path + "/tardypenalty.txt");
             tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
             {
@@ -218,21 +218,21 @@ namespace Model1
             }
 
             Pj = new double[JobCount];
-            System.IO.TextReader filepj = new System.IO.StreamReader(path + "\\ProcessingTime.txt");
+            System.IO.TextReader filepj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < JobCount; j++)
             {
                 line = filepj.ReadLine();
                 Pj[j] = double.Parse(line);
             }
             dj = new double[JobCount];
-            System.IO.TextReader filedj = new System.IO.StreamReader(path + "\\DueDate.txt");
+            System.IO.TextReader filedj = new System.IO.StreamReader(path + "/DueDate.txt");
             for (int i = 0; i < JobCount; i++)
             {
                 line = filedj.ReadLine();
                 dj[i] = double.Parse(line);
             }
             deltaK = new double[BatchCount];
-            System.IO.TextReader filedeltaK = new System.IO.StreamReader(path + "\\DelDates.txt");
+            System.IO.TextReader filedeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
             for (int i = 0; i < BatchCount; i++)
             {
                 line = filedeltaK.ReadLine();

@@ -11,8 +11,8 @@ namespace Model1
             // Both writers stay open across all sixteen instances and are only flushed by the
             // Close calls after the loop, so an exception mid-run can leave the result files
             // empty.
-            System.IO.StreamWriter file = new System.IO.StreamWriter("C:\\Users\\brinotia\\Desktop\\result1.txt");
-            System.IO.StreamWriter fileex = new System.IO.StreamWriter("C:\\Users\\brinotia\\Desktop\\result1excel.txt");
+            System.IO.StreamWriter file = new System.IO.StreamWriter("result1.txt");
+            System.IO.StreamWriter fileex = new System.IO.StreamWriter("result1excel.txt");
 
 
 
@@ -42,7 +42,7 @@ namespace Model1
                 // Timing starts before the Model1 constructor, so the reported duration includes
                 // reading the files, building the model and exporting it.
                 DateTime started = DateTime.Now;
-                Model1 m1 = new Model1("C:\\Users\\brinotia\\Desktop\\Instances\\Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
+                Model1 m1 = new Model1("Instances/Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
 
                 Cplex.Status result = m1.SolveModel();
                 if (result == Cplex.Status.Optimal)

@@ -39,7 +39,7 @@ namespace Model1LagrangeVerification
         public Job[] heuristic(string path)
 
         {
-            System.IO.TextReader tr = new System.IO.StreamReader(path+"\\param.txt");
+            System.IO.TextReader tr = new System.IO.StreamReader(path+"/param.txt");
             string line = "";
             line = tr.ReadLine();
             line = tr.ReadLine();
@@ -53,7 +53,7 @@ namespace Model1LagrangeVerification
             
 
             double[] rj = new double[N];
-            tr = new System.IO.StreamReader(path + "\\readytime.txt");
+            tr = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int i = 0; i < N; i++)
             {
@@ -62,7 +62,7 @@ namespace Model1LagrangeVerification
             }
 
            double[] Pj = new double[N];
-            tr = new System.IO.StreamReader(path + "\\ProcessingTime.txt");
+            tr = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int i = 0; i < N; i++)
             {
                 line = tr.ReadLine();

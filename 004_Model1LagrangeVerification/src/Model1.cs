@@ -128,7 +128,7 @@ namespace Model1LagrangeVerification
         private void InitializeParameters(string path)
         {
 
-            System.IO.TextReader tr = new System.IO.StreamReader(path + "\\param.txt");
+            System.IO.TextReader tr = new System.IO.StreamReader(path + "/param.txt");
             string line = "";
             line = tr.ReadLine();
             deltaS = double.Parse(line);
@@ -148,7 +148,7 @@ namespace Model1LagrangeVerification
             V = double.Parse(line);
 
             Vj = new double[J];
-            tr = new System.IO.StreamReader(path + "\\jobsize.txt");
+            tr = new System.IO.StreamReader(path + "/jobsize.txt");
             line = "";
             for (int i = 0; i < J; i++)
             {
@@ -157,7 +157,7 @@ namespace Model1LagrangeVerification
             }
 
             rj = new double[J];
-            tr = new System.IO.StreamReader(path + "\\readytime.txt");
+            tr = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int i = 0; i < J; i++)
             {
@@ -166,7 +166,7 @@ namespace Model1LagrangeVerification
             }
 
             ej = new double[J];
-            tr = new System.IO.StreamReader(path + "\\earlypenalty.txt");
+            tr = new System.IO.StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int i = 0; i < J; i++)
             {
@@ -174,7 +174,7 @@ namespace Model1LagrangeVerification
                 ej[i] = double.Parse(line);
             }
 
-            tr = new System.IO.StreamReader(path + "\\tardypenalty.txt");
+            tr = new System.IO.StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
 
             for (int i = 0; i < J; i++)
@@ -184,7 +184,7 @@ namespace Model1LagrangeVerification
             }
 
             Pj = new double[J];
-            tr = new System.IO.StreamReader(path + "\\ProcessingTime.txt");
+            tr = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int i = 0; i < J; i++)
             {
                 line = tr.ReadLine();
@@ -192,7 +192,7 @@ namespace Model1LagrangeVerification
             }
 
             dj = new double[J];
-            System.IO.TextReader tr1 = new System.IO.StreamReader(path + "\\DueDate.txt");
+            System.IO.TextReader tr1 = new System.IO.StreamReader(path + "/DueDate.txt");
             for (int i = 0; i < J; i++)
             {
                 line = tr1.ReadLine();
@@ -200,7 +200,7 @@ namespace Model1LagrangeVerification
             }
 
             deltaK = new double[K];
-            System.IO.TextReader tr2 = new System.IO.StreamReader(path + "\\DelDates.txt");
+            System.IO.TextReader tr2 = new System.IO.StreamReader(path + "/DelDates.txt");
             for (int i = 0; i < K; i++)
             {
                 line = tr2.ReadLine();

@@ -13,18 +13,18 @@ namespace Model1LagrangeVerification
         /// </summary>
         static void Main(string[] args)
         {
-            System.IO.StreamWriter outputText = new System.IO.StreamWriter(@"C:\Users\researcher\Desktop\resultlagverification.txt");
-            System.IO.StreamWriter excel = new System.IO.StreamWriter(@"C:\Users\researcher\Desktop\lagverificationexcel.txt");
+            System.IO.StreamWriter outputText = new System.IO.StreamWriter(@"resultlagverification.txt");
+            System.IO.StreamWriter excel = new System.IO.StreamWriter(@"lagverificationexcel.txt");
             for (int w = 1; w <= 16; w++)
             {
                 DateTime first = DateTime.Now;
-                string path = @"C:\Users\researcher\Desktop\Instances\Ins" + w;
+                string path = @"Instances/Ins" + w;
 
 
 
                 // Reads param.txt here only for NC, N and K. The model reads the same file again
                 // for its own counts.
-                System.IO.TextReader tr = new System.IO.StreamReader(path + "\\param.txt");
+                System.IO.TextReader tr = new System.IO.StreamReader(path + "/param.txt");
                 string line = "";
                 line = tr.ReadLine();
                 line = tr.ReadLine();
@@ -63,7 +63,7 @@ namespace Model1LagrangeVerification
 
 
                 // true turns on the third family of extra cuts.
-                Model1 model1 = new Model1(@"C:\Users\researcher\Desktop\Instances\Ins" + w, jobs,true);
+                Model1 model1 = new Model1(@"Instances/Ins" + w, jobs,true);
                 Cplex.Status status = model1.SolveModel();
 
                 if (status == Cplex.Status.Optimal)

@@ -161,7 +161,7 @@ namespace Model1TimeLimited
         /// </summary>
         private void InitializeParameters(string path)
         {
-            TextReader reader = new StreamReader(path + "\\param.txt");
+            TextReader reader = new StreamReader(path + "/param.txt");
 
             string text = "";
             text = reader.ReadLine();
@@ -179,7 +179,7 @@ namespace Model1TimeLimited
             this.V = double.Parse(text);
 
             this.Vj = new double[this.J];
-            reader = new StreamReader(path + "\\jobsize.txt");
+            reader = new StreamReader(path + "/jobsize.txt");
             text = "";
             
             for(int j = 0; j < this.J; j++)
@@ -191,7 +191,7 @@ namespace Model1TimeLimited
 
 
             this.rj = new double[this.J];
-            reader = new StreamReader(path + "\\readytime.txt");
+            reader = new StreamReader(path + "/readytime.txt");
             text = "";
 
             for (int j = 0; j < this.J; j++)
@@ -202,7 +202,7 @@ namespace Model1TimeLimited
             }
 
             this.ej = new double[this.J];
-            reader = new StreamReader(path + "\\earlypenalty.txt");
+            reader = new StreamReader(path + "/earlypenalty.txt");
             text = "";
 
             for (int j = 0; j < this.J; j++)
@@ -213,7 +213,7 @@ namespace Model1TimeLimited
             }
 
 
-            reader = new StreamReader(path + "\\tardypenalty.txt");
+            reader = new StreamReader(path + "/tardypenalty.txt");
             this.tj = new double[this.J];
             
             for (int j = 0; j < this.J; j++)
@@ -225,7 +225,7 @@ namespace Model1TimeLimited
 
 
             this.Pj = new double[this.J];
-            reader = new StreamReader(path + "\\ProcessingTime.txt");
+            reader = new StreamReader(path + "/ProcessingTime.txt");
 
             for (int j = 0; j < this.J; j++)
             {
@@ -235,7 +235,7 @@ namespace Model1TimeLimited
             }
 
             this.dj = new double[this.J];
-            TextReader reader2 = new StreamReader(path + "\\DueDate.txt");
+            TextReader reader2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 0; j < this.J; j++)
             {
@@ -245,7 +245,7 @@ namespace Model1TimeLimited
             }
 
             this.deltaK = new double[this.K];
-            TextReader reader3 = new StreamReader(path + "\\DelDates.txt");
+            TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
             // The loop variable indexes trips although it is named j; DelDates.txt must hold K
             // lines.

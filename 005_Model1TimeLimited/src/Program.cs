@@ -13,16 +13,16 @@ namespace Model1TimeLimited
         /// </summary>
         private static void Main(string[] args)
         {
-            StreamWriter file = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimitedfirstpartexcel.txt");
-            StreamWriter writer2 = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimitedexcel.txt");
-            StreamWriter writer3 = new StreamWriter(@"C:\Users\researcher\Desktop\resulttimelimit.txt");
+            StreamWriter file = new StreamWriter(@"resulttimelimitedfirstpartexcel.txt");
+            StreamWriter writer2 = new StreamWriter(@"resulttimelimitedexcel.txt");
+            StreamWriter writer3 = new StreamWriter(@"resulttimelimit.txt");
 
             for (int instancenumber = 1; instancenumber <= 16; instancenumber++)
             {
                 DateTime now = System.DateTime.Now;
-                string path = @"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber;
+                string path = @"Instances/Ins" + instancenumber;
 
-                TextReader reader = new StreamReader(path + "\\param.txt");
+                TextReader reader = new StreamReader(path + "/param.txt");
                 string text = "";
                 text = reader.ReadLine();
                 text = reader.ReadLine();
@@ -35,7 +35,7 @@ namespace Model1TimeLimited
                 text = reader.ReadLine();
                 double V = double.Parse(text);
 
-                TimeLimited timelimited = new TimeLimited(@"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber);
+                TimeLimited timelimited = new TimeLimited(@"Instances/Ins" + instancenumber);
                 Cplex.Status status = timelimited.SolveModel();
                 double[,,] array = new double[timelimited.I, timelimited.J, timelimited.K];
                 // The result needs an incumbent; if the full model found no feasible solution,
@@ -87,7 +87,7 @@ namespace Model1TimeLimited
 
 
                 // Passing true adds the valid3 cuts to the restricted model.
-                PartialModel partialmodel = new PartialModel(@"C:\Users\researcher\Desktop\Instances\Ins" + instancenumber, jobs, duration,true);
+                PartialModel partialmodel = new PartialModel(@"Instances/Ins" + instancenumber, jobs, duration,true);
                 status = partialmodel.SolveModel();
 
                 if (status == Cplex.Status.Optimal)

@@ -120,7 +120,7 @@ namespace Model1TimeLimited
 
         private void InitializeParameters(string path)
         {
-            TextReader reader = new StreamReader(path + "\\param.txt");
+            TextReader reader = new StreamReader(path + "/param.txt");
 
             string text = "";
             text = reader.ReadLine();
@@ -137,7 +137,7 @@ namespace Model1TimeLimited
             this.V = double.Parse(text);
 
             this.Vj = new double[this.J];
-            reader = new StreamReader(path + "\\jobsize.txt");
+            reader = new StreamReader(path + "/jobsize.txt");
             text = "";
             
             for(int j = 0; j < this.J; j++)
@@ -149,7 +149,7 @@ namespace Model1TimeLimited
 
 
             this.rj = new double[this.J];
-            reader = new StreamReader(path + "\\readytime.txt");
+            reader = new StreamReader(path + "/readytime.txt");
             text = "";
 
             for (int j = 0; j < this.J; j++)
@@ -160,7 +160,7 @@ namespace Model1TimeLimited
             }
 
             this.ej = new double[this.J];
-            reader = new StreamReader(path + "\\earlypenalty.txt");
+            reader = new StreamReader(path + "/earlypenalty.txt");
             text = "";
 
             for (int j = 0; j < this.J; j++)
@@ -171,7 +171,7 @@ namespace Model1TimeLimited
             }
 
 
-            reader = new StreamReader(path + "\\tardypenalty.txt");
+            reader = new StreamReader(path + "/tardypenalty.txt");
             this.tj = new double[this.J];
             
             for (int j = 0; j < this.J; j++)
@@ -183,7 +183,7 @@ namespace Model1TimeLimited
 
 
             this.Pj = new double[this.J];
-            reader = new StreamReader(path + "\\ProcessingTime.txt");
+            reader = new StreamReader(path + "/ProcessingTime.txt");
 
             for (int j = 0; j < this.J; j++)
             {
@@ -193,7 +193,7 @@ namespace Model1TimeLimited
             }
 
             this.dj = new double[this.J];
-            TextReader reader2 = new StreamReader(path + "\\DueDate.txt");
+            TextReader reader2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 0; j < this.J; j++)
             {
@@ -203,7 +203,7 @@ namespace Model1TimeLimited
             }
 
             this.deltaK = new double[this.K];
-            TextReader reader3 = new StreamReader(path + "\\DelDates.txt");
+            TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
             for (int j = 0; j < this.K; j++)
             {

@@ -145,7 +145,7 @@ namespace Model2
         /// </summary>
         private void InitializeParameters(string path)
         {
-            StreamReader sw = new StreamReader(path + "\\param.txt");
+            StreamReader sw = new StreamReader(path + "/param.txt");
             string hg="";
             hg = sw.ReadLine();
             deltaS = Double.Parse(hg);
@@ -166,7 +166,7 @@ namespace Model2
             V = Double.Parse(hg);
                         
             Vj = new double[J];
-            sw = new StreamReader(path + "\\jobsize.txt");
+            sw = new StreamReader(path + "/jobsize.txt");
             hg = "";            
             for ( int j = 1; j < J-1; j++)
             {
@@ -174,7 +174,7 @@ namespace Model2
                 Vj[j] = Double.Parse(hg);
             }
             rj = new double[J];
-            sw = new StreamReader(path + "\\readytime.txt");
+            sw = new StreamReader(path + "/readytime.txt");
             hg = "";
             for (int j = 1; j < J-1; j++)
             {
@@ -182,14 +182,14 @@ namespace Model2
                 rj[j] = Double.Parse(hg);
             }
             ej = new double[J];
-            sw = new StreamReader(path + "\\earlypenalty.txt");
+            sw = new StreamReader(path + "/earlypenalty.txt");
             hg = "";
             for (int j = 1; j < J-1; j++)
             {
                 hg = sw.ReadLine();
                 ej[j] = Double.Parse(hg);
             }
-            sw = new StreamReader(path + "\\tardypenalty.txt");
+            sw = new StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
             for (int j = 1; j < J-1; j++)
             {
@@ -198,7 +198,7 @@ namespace Model2
             }
 
             Pj = new double[J];
-            sw = new StreamReader(path + "\\ProcessingTime.txt");
+            sw = new StreamReader(path + "/ProcessingTime.txt");
            
             for (int j = 1; j < J-1; j++)
             {
@@ -207,7 +207,7 @@ namespace Model2
             }
 
             dj = new double[J];
-            StreamReader sw2 = new StreamReader(path + "\\DueDate.txt");
+            StreamReader sw2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 1; j < J - 1; j++)
             {
@@ -216,7 +216,7 @@ namespace Model2
             }
 
             deltaK = new double[K];
-            StreamReader sw3 = new StreamReader(path + "\\DelDates.txt");            
+            StreamReader sw3 = new StreamReader(path + "/DelDates.txt");            
             for (int k = 0; k < K; k++)
             {
                 hg = sw3.ReadLine();

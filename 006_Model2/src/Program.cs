@@ -11,8 +11,8 @@ namespace Model2
         {
 
             // Both result files are overwritten on every run.
-            StreamWriter sw = new StreamWriter(@"C:\Users\Velvatra\Desktop\result2.txt");
-            StreamWriter sw2 = new StreamWriter(@"C:\Users\Velvatra\Desktop\result2excel.txt");
+            StreamWriter sw = new StreamWriter(@"result2.txt");
+            StreamWriter sw2 = new StreamWriter(@"result2excel.txt");
            
          
             // These flags select the optional cuts and the branching priorities. They are echoed
@@ -37,7 +37,7 @@ namespace Model2
                 DateTime StartTime = DateTime.Now;
                 // The timing starts before construction, so file reading and model building are
                 // counted in the reported duration.
-                Model2 q = new Model2(@"C:\Users\Velvatra\Desktop\Instances\Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
+                Model2 q = new Model2(@"Instances/Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
 
 
                 Cplex.Status a = q.SolveModel();

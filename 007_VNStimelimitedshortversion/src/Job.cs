@@ -28,7 +28,7 @@ namespace VNS_timelimited_shortversion
                 jobdata[i] = temporary;
 
             }
-            TextReader tr = new StreamReader(path + "\\jobsize.txt");
+            TextReader tr = new StreamReader(path + "/jobsize.txt");
             string input = "";
 
             for (int i = 0; i < J; i++)
@@ -37,32 +37,32 @@ namespace VNS_timelimited_shortversion
                 jobdata[i].jobsize = Double.Parse(input);
 
             }
-            tr = new StreamReader(path + "\\readytime.txt");
+            tr = new StreamReader(path + "/readytime.txt");
             for (int i = 0; i < J; i++)
             {
                 input = tr.ReadLine();
                 jobdata[i].readytime = Double.Parse(input);
             }
 
-            tr = new StreamReader(path + "\\earlypenalty.txt");
+            tr = new StreamReader(path + "/earlypenalty.txt");
             for (int i = 0; i < J; i++)
             {
                 input = tr.ReadLine();
                 jobdata[i].earlypenalty = Double.Parse(input);
             }
-            tr = new StreamReader(path + "\\tardypenalty.txt");
+            tr = new StreamReader(path + "/tardypenalty.txt");
             for (int i = 0; i < J; i++)
             {
                 input = tr.ReadLine();
                 jobdata[i].tardypenalty = Double.Parse(input);
             }
-            tr = new StreamReader(path + "\\ProcessingTime.txt");
+            tr = new StreamReader(path + "/ProcessingTime.txt");
             for (int i = 0; i < J; i++)
             {
                 input = tr.ReadLine();
                 jobdata[i].processingtime = Double.Parse(input);
             }
-            tr = new StreamReader(path + "\\DueDate.txt");
+            tr = new StreamReader(path + "/DueDate.txt");
             for (int i = 0; i < J; i++)
             {
                 input = tr.ReadLine();

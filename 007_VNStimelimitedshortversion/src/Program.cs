@@ -11,21 +11,21 @@ namespace VNS_timelimited_shortversion
     {
         static void Main(string[] args)
         {
-            StreamWriter logwriter = new StreamWriter(@"C:\Users\Velvatra\Desktop\VNSlog.txt");
-            StreamWriter iterationwriter = new StreamWriter(@"C:\Users\Velvatra\Desktop\VNSiteration.txt");
-            StreamWriter resultwriter = new StreamWriter(@"C:\Users\Velvatra\Desktop\VNSresult.txt");
-            StreamWriter statswriter = new StreamWriter(@"C:\Users\Velvatra\Desktop\VNSstats.txt");
+            StreamWriter logwriter = new StreamWriter(@"VNSlog.txt");
+            StreamWriter iterationwriter = new StreamWriter(@"VNSiteration.txt");
+            StreamWriter resultwriter = new StreamWriter(@"VNSresult.txt");
+            StreamWriter statswriter = new StreamWriter(@"VNSstats.txt");
             Random rnd = new Random(1);
             // Runs instance 9 only. The loop bounds choose which Ins folders are read.
             for (int insCount = 9; insCount <= 9; insCount++)
             {
                 DateTime start = DateTime.Now;
 
-                String dataPath = @"C:\Users\Velvatra\Desktop\Instances\Ins" + insCount;
+                String dataPath = @"Instances/Ins" + insCount;
 
                 // param.txt holds one value per line, in this order: deltaS, maxS, I (machines), J
                 // (jobs), K (delivery dates) and maxp. A missing line makes the parse throw.
-                TextReader TRD = new StreamReader(dataPath + @"\param.txt");
+                TextReader TRD = new StreamReader(dataPath + @"/param.txt");
                 String deltaread = "";
                 deltaread = TRD.ReadLine();
                 double deltaS = double.Parse(deltaread);
@@ -43,7 +43,7 @@ namespace VNS_timelimited_shortversion
                 double[] deltaK = new double[K];
 
                 // DelDates.txt must hold at least K lines, one delivery date per line.
-                TRD = new StreamReader(dataPath + @"\DelDates.txt");
+                TRD = new StreamReader(dataPath + @"/DelDates.txt");
                 for (int k = 0; k < K; k++)
                 {
                     deltaread = TRD.ReadLine();
