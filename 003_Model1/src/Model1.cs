@@ -73,13 +73,9 @@ namespace Model1
                 {
                     for (int k = 0; k < BatchCount; k++)
                     {
-                        // A date is only allowed if the job can be ready and processed by then.
-                        // Unset entries stay null, yet later loops use every [i, l, k], so each
-                        // date must be reachable by every job.
-                        if (Pj[l] + rj[l] <= deltaK[k])
-                        {
-                            Xijk[i, l, k] = model.NumVar(0, 1, NumVarType.Bool, "X_" + i + "_" + l + "_" + k);
-                        }
+                        // A date is only allowed if the job can be ready and processed by then;
+                        // the other cells are created with upper bound 0, so every [i, l, k] exists.
+                        Xijk[i, l, k] = model.NumVar(0, Pj[l] + rj[l] <= deltaK[k] ? 1 : 0, NumVarType.Bool, "X_" + i + "_" + l + "_" + k);
 
                     }
                 }
@@ -596,7 +592,7 @@ namespace Model1
 
 
         /// <summary>
-        /// Reads every X cell. A cell pruned in the constructor is null, and this fails unless a
+        /// Reads every X cell; a cell pruned in the constructor reads 0. This fails unless a
         /// solution exists.
         /// </summary>
         internal double[, ,] GetXijVariables()

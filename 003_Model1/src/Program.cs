@@ -57,9 +57,7 @@ namespace Model1
                         {
                             for (int k = 0; k < m1.BatchCount; k++)
                             {
-                                // Pruned X entries are never filled and would make GetValue fail
-                                // on a null variable, so this dump relies on every X variable
-                                // having been created.
+                                // Pruned X entries have upper bound 0, so they never print.
                                 if (Xij[j, l, k] > 0)
                                 {
                                     Console.WriteLine("X_" + j + "_" + l + "_" + k + ": " + Xij[j, l, k]);
