@@ -125,9 +125,9 @@ namespace Model1TimeLimited
 
                     Console.WriteLine("______________________________________________");
 
-                    writer2.WriteLine("Ins" + instancenumber + "__ended ");
-                    writer2.WriteLine("infeasible");
-                    writer2.WriteLine("______________________________________________");
+                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
+                    writer3.WriteLine("infeasible");
+                    writer3.WriteLine("______________________________________________");
 
                 }
 
@@ -144,7 +144,7 @@ namespace Model1TimeLimited
 
                     writer3.WriteLine("Ins" + instancenumber + "__ended ");
                     writer3.WriteLine("timelimit hit");
-                    file.WriteLine("duration: " + firstduration);
+                    writer3.WriteLine("duration: " + firstduration);
                     writer3.WriteLine("gap" + partialmodel.GetGap());
                     writer3.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
                     writer3.WriteLine("bestbound: " + partialmodel.GetBestObj());

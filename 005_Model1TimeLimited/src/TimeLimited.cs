@@ -281,7 +281,7 @@ namespace Model1TimeLimited
                             expr.AddTerm(this.Xijk[i, l, k], 1.0);
                             
 
-                            expr.AddTerm(this.Yijkl[j, l, k], 1.0);
+                            expr.AddTerm(this.Yijkl[i, j, l], 1.0);
                             this.consprecedence.Add(this.model.AddLe(expr, 2.0));
                         }
                     }
@@ -289,27 +289,27 @@ namespace Model1TimeLimited
             }
 
 
-            // The X sums run over every processor, so jobs on different processors but on the same
-            // trip also count, and in that case one of the two orders is still required.
+            // One row per processor i, with the X of that processor only, so only jobs that
+            // share a processor are ordered.
             for (int j = 0; j < this.J - 1; j++)
             {
                 for (int l = j + 1; l < this.J; l++)
                 {
-                    expr = this.model.LinearNumExpr();
-                    expr.AddTerm(this.Cj[l], 1.0);
-                    expr.AddTerm(this.Cj[j], -1.0);
-                    expr.AddTerm(this.Yjl[j, l], -deltaS);
-                    for (int k = 0; k < this.K; k++)
+                    for (int i = 0; i < this.I; i++)
                     {
-                        for (int i = 0; i < this.I; i++)
+                        expr = this.model.LinearNumExpr();
+                        expr.AddTerm(this.Cj[l], 1.0);
+                        expr.AddTerm(this.Cj[j], -1.0);
+                        expr.AddTerm(this.Yjl[j, l], -deltaS);
+                        for (int k = 0; k < this.K; k++)
                         {
                             expr.AddTerm(this.Xijk[i, j, k], -deltaS);
                             expr.AddTerm(this.Xijk[i, l, k], -deltaS);
                         }
+                        // Example: with deltaS=100 and all three terms at 1, Cl >= Cj + Pl.
+                        double leftside = -3.0 * deltaS + this.Pj[l];
+                        this.conscomplete1.Add(this.model.AddGe(expr, leftside));
                     }
-                    // Example: with deltaS=100 and all three terms at 1, Cl >= Cj + Pl.
-                    double leftside = -3.0 * deltaS + this.Pj[l];
-                    this.conscomplete1.Add(this.model.AddGe(expr, leftside));
                 }
             }
 
@@ -318,21 +318,21 @@ namespace Model1TimeLimited
             {
                 for (int l = j + 1; l < this.J; l++)
                 {
-                    expr = this.model.LinearNumExpr();
-                    expr.AddTerm(this.Cj[j], 1.0);
-                    expr.AddTerm(this.Cj[l], -1.0);
-                    expr.AddTerm(this.Yjl[j, l], this.deltaS);
-                    for (int k = 0; k < this.K; k++)
+                    for (int i = 0; i < this.I; i++)
                     {
-                        for (int i = 0; i < this.I; i++)
+                        expr = this.model.LinearNumExpr();
+                        expr.AddTerm(this.Cj[j], 1.0);
+                        expr.AddTerm(this.Cj[l], -1.0);
+                        expr.AddTerm(this.Yjl[j, l], this.deltaS);
+                        for (int k = 0; k < this.K; k++)
                         {
                             expr.AddTerm(this.Xijk[i, j, k], -deltaS);
                             expr.AddTerm(this.Xijk[i, l, k], -deltaS);
                         }
+                        // With Yjl=0 and both jobs on processor i, Cj >= Cl + Pj.
+                        double leftside = -2.0 * deltaS + this.Pj[j];
+                        this.conscomplete2.Add(this.model.AddGe(expr, leftside));
                     }
-                    // With Yjl=0 and both jobs assigned, Cj >= Cl + Pj.
-                    double leftside = -2.0 * deltaS + this.Pj[j];
-                    this.conscomplete2.Add(this.model.AddGe(expr, leftside));
                 }
             }
 

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using ILOG.CPLEX;
+using Xunit;
+
+namespace Tests
+{
+    public class TimeLimitedTests
+    {
+        [Fact]
+        public void FullModelMatchesModel1AndRestrictedModelKeepsItsObjective()
+        {
+            using var directory = new WorkingDirectory();
+            // Two machines; one machine alone cannot deliver these jobs as cheaply.
+            string path = Instance.Example(2);
+            var instance = new Instance(path);
+
+            var reference = new Model1.Model1(path, false, false, false, true, false);
+            Assert.Equal(Cplex.Status.Optimal, reference.SolveModel());
+            double optimum = reference.GetObjectiveValueofModel();
+            reference.EndModel();
+
+            var full = new Model1TimeLimited.TimeLimited(path);
+            Assert.Equal(Cplex.Status.Optimal, full.SolveModel());
+            double[,,] X = full.GetXijVariables();
+            Assert.Equal(optimum, full.GetObjectiveValueofModel(), 4);
+            full.EndModel();
+
+            // The lists as Main builds them from the full model's X.
+            List<int>[] jobs = instance.MachineLists(X);
+            var partial = new Model1TimeLimited.PartialModel(path, jobs, 0, true);
+            Assert.Equal(Cplex.Status.Optimal, partial.SolveModel());
+            var place = instance.Check(partial.GetXijVariables(jobs), partial.GetCompletionTimes(), partial.GetObjectiveValueofModel());
+            Assert.True(partial.GetObjectiveValueofModel() <= optimum + 1e-6);
+            for (int j = 0; j < instance.Jobs; j++)
+            {
+                Assert.Contains(j, jobs[place[j].machine]);
+            }
+            partial.EndModel();
+        }
+    }
+}
