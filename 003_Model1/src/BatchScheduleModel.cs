@@ -132,7 +132,7 @@ namespace Model1
             this.Vj = new double[JobCount];
             // Each file holds one number per line in job order. A short file makes ReadLine return
             // null and double.Parse throw. Parsing uses the current culture's decimal separator.
-            System.IO.TextReader textReaderVj = new System.IO.StreamReader(path + "/jobsize.txt");
+            using System.IO.TextReader textReaderVj = new System.IO.StreamReader(path + "/jobsize.txt");
 
             string strVj = "";
             for (int j = 0; j < JobCount; j++)
@@ -144,7 +144,7 @@ namespace Model1
             }
 
             this.rj = new double[JobCount];
-            System.IO.TextReader textReaderrj = new System.IO.StreamReader(path + "/readytime.txt");
+            using System.IO.TextReader textReaderrj = new System.IO.StreamReader(path + "/readytime.txt");
 
 
             string strrj = "";
@@ -168,6 +168,7 @@ namespace Model1
             }
 
             // This reuses the early-penalty reader variable and string for the tardy file.
+            textReaderej.Close();
             textReaderej = new System.IO.StreamReader(path + "/tardypenalty.txt");
 
             this.tj = new double[JobCount];
@@ -177,10 +178,11 @@ namespace Model1
                 strej = textReaderej.ReadLine();
                 this.tj[j] = double.Parse(strej);
             }
+            textReaderej.Close();
 
 
             this.Pj = new double[JobCount];
-            System.IO.TextReader textReaderPj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
+            using System.IO.TextReader textReaderPj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
 
             string strPj = "";
             for (int j = 0; j < JobCount; j++)
@@ -192,7 +194,7 @@ namespace Model1
 
 
             this.dj = new double[JobCount];
-            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(path + "/DueDate.txt");
+            using System.IO.TextReader textReaderdJ = new System.IO.StreamReader(path + "/DueDate.txt");
 
             string strdj = "";
             for (int j = 0; j < JobCount; j++)
@@ -205,7 +207,7 @@ namespace Model1
             this.deltaK = new double[DeliveryCount];
             // There is one line per delivery slot, giving the delivery time deltaK[k] of that
             // slot.
-            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
+            using System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
 
             string strdeltaK = "";
             for (int k = 0; k < DeliveryCount; k++)
@@ -440,7 +442,7 @@ namespace Model1
                     }
                     // Ej appears only in these rows and the objective, so minimisation holds it at
                     // the largest lower bound these rows give.
-                    conscomplete5.Add(model.AddGe(expr, deltaK[k]));
+                    conscomplete5.Add(model.AddGe(expr, 0));
                 }
 
             }

@@ -128,7 +128,7 @@ namespace Model1
             this.Vj = new double[JobCount];
             // One number per line in job order. A short file makes ReadLine return null and
             // double.Parse throw.
-            System.IO.TextReader textReaderVj = new System.IO.StreamReader(@"Instances/Ins5/jobsize.txt");
+            using System.IO.TextReader textReaderVj = new System.IO.StreamReader(@"Instances/Ins5/jobsize.txt");
 
             string strVj = "";
             for (int j = 0; j < JobCount; j++)
@@ -140,7 +140,7 @@ namespace Model1
             }
 
             this.rj = new double[JobCount];
-            System.IO.TextReader textReaderrj = new System.IO.StreamReader(@"Instances/Ins5/readytime.txt");
+            using System.IO.TextReader textReaderrj = new System.IO.StreamReader(@"Instances/Ins5/readytime.txt");
 
 
             string strrj = "";
@@ -163,6 +163,7 @@ namespace Model1
             }
 
             // This reuses the early-penalty reader variable for the tardy file.
+            textReaderej.Close();
             textReaderej = new System.IO.StreamReader(@"Instances/Ins5/tardypenalty.txt");
 
             this.tj = new double[JobCount];
@@ -172,10 +173,11 @@ namespace Model1
                 strej = textReaderej.ReadLine();
                 this.tj[j] = double.Parse(strej);
             }
+            textReaderej.Close();
 
 
             this.Pj = new double[JobCount];
-            System.IO.TextReader textReaderPj = new System.IO.StreamReader(@"Instances/Ins5/ProcessingTime.txt");
+            using System.IO.TextReader textReaderPj = new System.IO.StreamReader(@"Instances/Ins5/ProcessingTime.txt");
 
             string strPj = "";
             for (int j = 0; j < JobCount; j++)
@@ -187,7 +189,7 @@ namespace Model1
 
 
             this.dj = new double[JobCount];
-            System.IO.TextReader textReaderdJ = new System.IO.StreamReader(@"Instances/Ins5/DueDate.txt");
+            using System.IO.TextReader textReaderdJ = new System.IO.StreamReader(@"Instances/Ins5/DueDate.txt");
 
             string strdj = "";
             for (int j = 0; j < JobCount; j++)
@@ -199,7 +201,7 @@ namespace Model1
 
             this.deltaK = new double[DeliveryCount];
             // There is one line per slot, giving deltaK[k].
-            System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(@"Instances/Ins5/DelDates.txt");
+            using System.IO.TextReader textReaderdeltaK = new System.IO.StreamReader(@"Instances/Ins5/DelDates.txt");
 
             string strdeltaK = "";
             for (int k = 0; k < DeliveryCount; k++)
@@ -431,7 +433,7 @@ namespace Model1
                     }
                     // Ej is bounded only by these rows, and minimisation settles it at the largest
                     // lower bound.
-                    conscomplete5.Add(model.AddGe(expr, deltaK[k]));
+                    conscomplete5.Add(model.AddGe(expr, 0));
                 }
 
             }

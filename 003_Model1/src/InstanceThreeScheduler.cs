@@ -107,6 +107,7 @@ namespace Model1
             }
 
             rj = new double[JobCount];
+            readFile.Close();
             readFile = new StreamReader("Instances/Ins3/readytime.txt");
             readLine = "";
             for (int j = 0; j < JobCount; j++)
@@ -116,6 +117,7 @@ namespace Model1
             }
 
             ej = new double[JobCount];
+            readFile.Close();
             readFile = new StreamReader("Instances/Ins3/earlypenalty.txt");
             readLine = "";
             for (int j = 0; j < JobCount; j++)
@@ -124,6 +126,7 @@ namespace Model1
                 ej[j] = Double.Parse(readLine);
             }
 
+            readFile.Close();
             readFile = new StreamReader("Instances/Ins3/tardypenalty.txt");
             tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
@@ -133,6 +136,7 @@ namespace Model1
             }
 
             Pj = new double[JobCount];
+            readFile.Close();
             readFile = new StreamReader("Instances/Ins3/ProcessingTime.txt");
 
             for (int j = 0; j < JobCount; j++)
@@ -140,9 +144,10 @@ namespace Model1
                 readLine = readFile.ReadLine();
                 Pj[j] = Double.Parse(readLine);
             }
+            readFile.Close();
 
             dj = new double[JobCount];
-            TextReader readFile1 = new StreamReader("Instances/Ins3/DueDate.txt");
+            using TextReader readFile1 = new StreamReader("Instances/Ins3/DueDate.txt");
             for (int j = 0; j < JobCount; j++)
             {
                 readLine = readFile1.ReadLine();
@@ -150,7 +155,7 @@ namespace Model1
             }
 
             deltaK = new double[DeliveryCount];
-            TextReader readFile2 = new StreamReader("Instances/Ins3/DelDates.txt");
+            using TextReader readFile2 = new StreamReader("Instances/Ins3/DelDates.txt");
             for (int k = 0; k < DeliveryCount; k++)
             {
                 readLine = readFile2.ReadLine();
@@ -356,7 +361,7 @@ namespace Model1
                     for (int j = 0; j < MachineCount; j++)
                         Expr.AddTerm(Xijk[j, i, k], -deltaK[k]);
 
-                    conscomplete5.Add(model.AddGe(Expr, deltaK[k]));
+                    conscomplete5.Add(model.AddGe(Expr, 0));
                 }
             }
         }

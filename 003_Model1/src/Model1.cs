@@ -159,12 +159,12 @@ namespace Model1
 
         /// <summary>
         /// Files are read line by line with no count check, so each must hold at least the number
-        /// of values its count requires. The readers are never closed.
+        /// of values its count requires. Each reader is closed when the method returns.
         /// </summary>
         private void InitializeParameters(string path)
         {
             // param.txt line order is fixed: deltaS, maxp, vehicles, jobs, dates, capacity V.
-            System.IO.TextReader fileI = new System.IO.StreamReader(path + "/param.txt");
+            using System.IO.TextReader fileI = new System.IO.StreamReader(path + "/param.txt");
             string line = "";
             line = fileI.ReadLine();
             deltaS = double.Parse(line);
@@ -179,7 +179,7 @@ namespace Model1
             line = fileI.ReadLine();
             V = double.Parse(line);
             Vj = new double[JobCount];
-            System.IO.TextReader fileVj = new System.IO.StreamReader(path + "/jobsize.txt");
+            using System.IO.TextReader fileVj = new System.IO.StreamReader(path + "/jobsize.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -188,7 +188,7 @@ namespace Model1
             }
 
             rj = new double[JobCount];
-            System.IO.TextReader filerj = new System.IO.StreamReader(path + "/readytime.txt");
+            using System.IO.TextReader filerj = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -197,7 +197,7 @@ namespace Model1
             }
 
             ej = new double[JobCount];
-            System.IO.TextReader fileej = new System.IO.StreamReader(path + "/earlypenalty.txt");
+            using System.IO.TextReader fileej = new System.IO.StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int j = 0; j < JobCount; j++)
             {
@@ -205,7 +205,7 @@ namespace Model1
                 ej[j] = double.Parse(line);
             }
 
-            System.IO.TextReader filetj = new System.IO.StreamReader(path + "/tardypenalty.txt");
+            using System.IO.TextReader filetj = new System.IO.StreamReader(path + "/tardypenalty.txt");
             tj = new double[JobCount];
             for (int j = 0; j < JobCount; j++)
             {
@@ -214,21 +214,21 @@ namespace Model1
             }
 
             Pj = new double[JobCount];
-            System.IO.TextReader filepj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
+            using System.IO.TextReader filepj = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < JobCount; j++)
             {
                 line = filepj.ReadLine();
                 Pj[j] = double.Parse(line);
             }
             dj = new double[JobCount];
-            System.IO.TextReader filedj = new System.IO.StreamReader(path + "/DueDate.txt");
+            using System.IO.TextReader filedj = new System.IO.StreamReader(path + "/DueDate.txt");
             for (int i = 0; i < JobCount; i++)
             {
                 line = filedj.ReadLine();
                 dj[i] = double.Parse(line);
             }
             deltaK = new double[BatchCount];
-            System.IO.TextReader filedeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
+            using System.IO.TextReader filedeltaK = new System.IO.StreamReader(path + "/DelDates.txt");
             for (int i = 0; i < BatchCount; i++)
             {
                 line = filedeltaK.ReadLine();

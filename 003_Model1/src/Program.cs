@@ -8,11 +8,10 @@ namespace Model1
     {
         static void Main(string[] args)
         {
-            // Both writers stay open across all sixteen instances and are only flushed by the
-            // Close calls after the loop, so an exception mid-run can leave the result files
-            // empty.
-            System.IO.StreamWriter file = new System.IO.StreamWriter("result1.txt");
-            System.IO.StreamWriter fileex = new System.IO.StreamWriter("result1excel.txt");
+            // Both writers stay open across all sixteen instances; the using declarations close
+            // them when an exception ends the run, so the instances already solved are kept.
+            using System.IO.StreamWriter file = new System.IO.StreamWriter("result1.txt");
+            using System.IO.StreamWriter fileex = new System.IO.StreamWriter("result1excel.txt");
 
 
 
