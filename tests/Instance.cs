@@ -52,7 +52,7 @@ namespace Tests
                 {
                     for (int k = 0; k < Dates; k++)
                     {
-                        if (X[i, j, k] > 0)
+                        if (X[i, j, k] > 0.5)
                         {
                             jobs[i].Add(j);
                         }

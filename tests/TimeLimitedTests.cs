@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using ILOG.CPLEX;
 using Xunit;
 
@@ -36,6 +37,23 @@ namespace Tests
                 Assert.Contains(j, jobs[place[j].machine]);
             }
             partial.EndModel();
+        }
+
+        [Fact]
+        public void MainGoesOnAfterAnInstanceWhoseFullModelHasNoSolution()
+        {
+            // Ins1 gets capacity 0, so no job fits; Ins3 is missing, so the run ends there.
+            using var directory = new WorkingDirectory(1, 2);
+            string[] param = File.ReadAllLines("Instances/Ins1/param.txt");
+            param[5] = "0";
+            File.WriteAllLines("Instances/Ins1/param.txt", param);
+
+            var main = typeof(Model1TimeLimited.Program).GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            var ended = Record.Exception(() => main.Invoke(null, new object[] { new string[0] }));
+            Assert.IsType<DirectoryNotFoundException>(ended.InnerException);
+            string log = File.ReadAllText("resulttimelimit.txt");
+            Assert.Contains("Ins1__ended \nfull model: Infeasible", log.Replace("\r", ""));
+            Assert.Contains("Ins2__ended \noptimal solution found", log.Replace("\r", ""));
         }
     }
 }

@@ -157,7 +157,7 @@ namespace Model1TimeLimited
 
         /// <summary>
         /// The files are read line by line, one value per line, in the order fixed here; a line
-        /// that is missing or short makes Parse throw. The readers are never closed.
+        /// that is missing or short makes Parse throw. Each reader is closed after its file.
         /// </summary>
         private void InitializeParameters(string path)
         {
@@ -179,6 +179,7 @@ namespace Model1TimeLimited
             this.V = double.Parse(text);
 
             this.Vj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/jobsize.txt");
             text = "";
             
@@ -191,6 +192,7 @@ namespace Model1TimeLimited
 
 
             this.rj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/readytime.txt");
             text = "";
 
@@ -202,6 +204,7 @@ namespace Model1TimeLimited
             }
 
             this.ej = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/earlypenalty.txt");
             text = "";
 
@@ -213,6 +216,7 @@ namespace Model1TimeLimited
             }
 
 
+            reader.Close();
             reader = new StreamReader(path + "/tardypenalty.txt");
             this.tj = new double[this.J];
             
@@ -225,6 +229,7 @@ namespace Model1TimeLimited
 
 
             this.Pj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/ProcessingTime.txt");
 
             for (int j = 0; j < this.J; j++)
@@ -233,9 +238,10 @@ namespace Model1TimeLimited
                 text = reader.ReadLine();
                 this.Pj[j] = double.Parse(text);
             }
+            reader.Close();
 
             this.dj = new double[this.J];
-            TextReader reader2 = new StreamReader(path + "/DueDate.txt");
+            using TextReader reader2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 0; j < this.J; j++)
             {
@@ -245,7 +251,7 @@ namespace Model1TimeLimited
             }
 
             this.deltaK = new double[this.K];
-            TextReader reader3 = new StreamReader(path + "/DelDates.txt");
+            using TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
             // The loop variable indexes trips although it is named j; DelDates.txt must hold K
             // lines.

@@ -13,16 +13,16 @@ namespace Model1TimeLimited
         /// </summary>
         private static void Main(string[] args)
         {
-            StreamWriter file = new StreamWriter(@"resulttimelimitedfirstpartexcel.txt");
-            StreamWriter writer2 = new StreamWriter(@"resulttimelimitedexcel.txt");
-            StreamWriter writer3 = new StreamWriter(@"resulttimelimit.txt");
+            using StreamWriter file = new StreamWriter(@"resulttimelimitedfirstpartexcel.txt");
+            using StreamWriter writer2 = new StreamWriter(@"resulttimelimitedexcel.txt");
+            using StreamWriter writer3 = new StreamWriter(@"resulttimelimit.txt");
 
             for (int instancenumber = 1; instancenumber <= 16; instancenumber++)
             {
                 DateTime now = System.DateTime.Now;
                 string path = @"Instances/Ins" + instancenumber;
 
-                TextReader reader = new StreamReader(path + "/param.txt");
+                using TextReader reader = new StreamReader(path + "/param.txt");
                 string text = "";
                 text = reader.ReadLine();
                 text = reader.ReadLine();
@@ -37,9 +37,17 @@ namespace Model1TimeLimited
 
                 TimeLimited timelimited = new TimeLimited(@"Instances/Ins" + instancenumber);
                 Cplex.Status status = timelimited.SolveModel();
+                if (status != Cplex.Status.Optimal && status != Cplex.Status.Feasible)
+                {
+                    // The full model has no incumbent, so there are no job lists to restrict to.
+                    Console.WriteLine(status.ToString());
+                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
+                    writer3.WriteLine("full model: " + status.ToString());
+                    writer3.WriteLine("______________________________________________");
+                    timelimited.EndModel();
+                    continue;
+                }
                 double[,,] array = new double[timelimited.I, timelimited.J, timelimited.K];
-                // The result needs an incumbent; if the full model found no feasible solution,
-                // GetValue throws.
                 array = timelimited.GetXijVariables();
 
                 for (int i = 0; i < timelimited.I; i++)
@@ -75,9 +83,8 @@ namespace Model1TimeLimited
                     {
                         for (int k = 0; k < timelimited.K; k++)
                         {
-                            // Any positive value counts, so LP noise near zero would add a job to
-                            // a processor; the printout above uses 0.1 instead.
-                            if (array[i, j, k] > 0)
+                            // Solver noise near zero must not add a job to a processor.
+                            if (array[i, j, k] > 0.5)
                             {
                                 jobs[i].Add(j);
                             }
@@ -156,8 +163,6 @@ namespace Model1TimeLimited
                 }
                 file.Flush();
                 writer2.Flush();
-                // writer3 is flushed only when it is closed at the end, so its output is lost if a
-                // later instance throws.
                 partialmodel.EndModel();
 
             }

@@ -137,6 +137,7 @@ namespace Model1TimeLimited
             this.V = double.Parse(text);
 
             this.Vj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/jobsize.txt");
             text = "";
             
@@ -149,6 +150,7 @@ namespace Model1TimeLimited
 
 
             this.rj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/readytime.txt");
             text = "";
 
@@ -160,6 +162,7 @@ namespace Model1TimeLimited
             }
 
             this.ej = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/earlypenalty.txt");
             text = "";
 
@@ -171,6 +174,7 @@ namespace Model1TimeLimited
             }
 
 
+            reader.Close();
             reader = new StreamReader(path + "/tardypenalty.txt");
             this.tj = new double[this.J];
             
@@ -183,6 +187,7 @@ namespace Model1TimeLimited
 
 
             this.Pj = new double[this.J];
+            reader.Close();
             reader = new StreamReader(path + "/ProcessingTime.txt");
 
             for (int j = 0; j < this.J; j++)
@@ -191,9 +196,10 @@ namespace Model1TimeLimited
                 text = reader.ReadLine();
                 this.Pj[j] = double.Parse(text);
             }
+            reader.Close();
 
             this.dj = new double[this.J];
-            TextReader reader2 = new StreamReader(path + "/DueDate.txt");
+            using TextReader reader2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 0; j < this.J; j++)
             {
@@ -203,7 +209,7 @@ namespace Model1TimeLimited
             }
 
             this.deltaK = new double[this.K];
-            TextReader reader3 = new StreamReader(path + "/DelDates.txt");
+            using TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
             for (int j = 0; j < this.K; j++)
             {
