@@ -62,5 +62,16 @@ namespace Tests
             Assert.Equal(Cplex.Status.Optimal, status);
             Assert.Equal(30, objective, 6);
         }
+
+        [Fact]
+        public void MainKeepsTheResultsOfSolvedInstancesWhenALaterOneFails()
+        {
+            // Ins2 is missing, so the second instance throws.
+            using var directory = new WorkingDirectory(1);
+            var main = typeof(Model2.Program).GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            Assert.NotNull(Record.Exception(() => main.Invoke(null, new object[] { new string[0] })));
+            Assert.Contains("Ins1__ended", File.ReadAllText("result2.txt"));
+            Assert.Contains("_1\t", File.ReadAllText("result2excel.txt"));
+        }
     }
 }

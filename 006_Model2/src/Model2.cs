@@ -166,6 +166,7 @@ namespace Model2
             V = Double.Parse(hg);
                         
             Vj = new double[J];
+            sw.Close();
             sw = new StreamReader(path + "/jobsize.txt");
             hg = "";            
             for ( int j = 1; j < J-1; j++)
@@ -174,6 +175,7 @@ namespace Model2
                 Vj[j] = Double.Parse(hg);
             }
             rj = new double[J];
+            sw.Close();
             sw = new StreamReader(path + "/readytime.txt");
             hg = "";
             for (int j = 1; j < J-1; j++)
@@ -182,6 +184,7 @@ namespace Model2
                 rj[j] = Double.Parse(hg);
             }
             ej = new double[J];
+            sw.Close();
             sw = new StreamReader(path + "/earlypenalty.txt");
             hg = "";
             for (int j = 1; j < J-1; j++)
@@ -189,6 +192,7 @@ namespace Model2
                 hg = sw.ReadLine();
                 ej[j] = Double.Parse(hg);
             }
+            sw.Close();
             sw = new StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
             for (int j = 1; j < J-1; j++)
@@ -198,6 +202,7 @@ namespace Model2
             }
 
             Pj = new double[J];
+            sw.Close();
             sw = new StreamReader(path + "/ProcessingTime.txt");
            
             for (int j = 1; j < J-1; j++)
@@ -205,9 +210,10 @@ namespace Model2
                 hg = sw.ReadLine();
                 Pj[j] = Double.Parse(hg);
             }
+            sw.Close();
 
             dj = new double[J];
-            StreamReader sw2 = new StreamReader(path + "/DueDate.txt");
+            using StreamReader sw2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 1; j < J - 1; j++)
             {
@@ -216,7 +222,7 @@ namespace Model2
             }
 
             deltaK = new double[K];
-            StreamReader sw3 = new StreamReader(path + "/DelDates.txt");            
+            using StreamReader sw3 = new StreamReader(path + "/DelDates.txt");            
             for (int k = 0; k < K; k++)
             {
                 hg = sw3.ReadLine();

@@ -10,9 +10,9 @@ namespace Model2
         static void Main(string[] args)
         {
 
-            // Both result files are overwritten on every run.
-            StreamWriter sw = new StreamWriter(@"result2.txt");
-            StreamWriter sw2 = new StreamWriter(@"result2excel.txt");
+            // Both result files are overwritten on every run, and closed when an exception ends it.
+            using StreamWriter sw = new StreamWriter(@"result2.txt");
+            using StreamWriter sw2 = new StreamWriter(@"result2excel.txt");
            
          
             // These flags select the optional cuts and the branching priorities. They are echoed
