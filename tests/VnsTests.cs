@@ -93,5 +93,24 @@ namespace Tests
             Assert.Equal(new[] { 1 }, allocation[0]);
             Assert.Equal(new[] { 2, 0 }, allocation[1]);
         }
+
+        [Fact]
+        public void CompletionTimesSurviveASecondStageThatIsNotOptimal()
+        {
+            using var directory = new WorkingDirectory();
+            // Both jobs are said to finish at 10 on one machine, so the first stage puts both on
+            // date 10 and the per-machine model cannot sequence them by then.
+            Job[] jobs = Enumerable.Range(0, 2).Select(j => new Job { processingtime = 10, jobsize = 1, earlypenalty = 1, tardypenalty = 1, duedate = 50 }).ToArray();
+            var allocation = new[] { new List<int> { 0, 1 } };
+            double[,] Cij = { { 10, 10 } };
+            using var log = new StreamWriter("VNSlog.txt");
+            var cont = (VNS_timelimited_shortversion.Container)Call("ApplyGapAndGapImprovement", 1, 2, 2, jobs, allocation, Cij, new double[] { 10, 100 }, 100.0, 10.0, 1e9, new[] { new List<int>() }, new double[2], log, 60.0);
+            Assert.True(cont.gapfeasbility);
+            Assert.False(cont.gap2feas);
+            // Main goes on with cont.cij as its completion times.
+            double[] cj = new double[2];
+            Call("ConvertCijtoCj", 1, cont.cij, cj, allocation);
+            Assert.Equal(new double[] { 10, 10 }, cj);
+        }
     }
 }

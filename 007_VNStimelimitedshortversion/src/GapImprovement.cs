@@ -48,7 +48,7 @@ namespace VNS_timelimited_shortversion
                 for (int l = 0; l < J; l++)
                 {
                     // Y is only meaningful for j before l in the list order, but a variable is
-                    // made for every l; the unused ones stay free in the model.
+                    // made for every l; the unused ones never enter the model.
                     Yjl[j, l] = model.NumVar(0, 1, NumVarType.Bool, "Y_" + j + "_" + l + "_");
                 }
             }
@@ -232,9 +232,9 @@ namespace VNS_timelimited_shortversion
             {
                 for (int l = 0; l < J; l++)
                 {
-                    // Reads a value for every l; this relies on Yjl being filled for the full row
-                    // of each given j.
-                    Yjlvalues[j, l] = model.GetValue(Yjl[j, l]);
+                    // Only pairs with j before l in the list are in the model; the others stay 0.
+                    if (Array.IndexOf(jobassignment, l) > Array.IndexOf(jobassignment, j))
+                        Yjlvalues[j, l] = model.GetValue(Yjl[j, l]);
                 }
             }
             return Yjlvalues;

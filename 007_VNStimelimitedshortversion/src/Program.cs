@@ -11,10 +11,10 @@ namespace VNS_timelimited_shortversion
     {
         static void Main(string[] args)
         {
-            StreamWriter logwriter = new StreamWriter(@"VNSlog.txt");
-            StreamWriter iterationwriter = new StreamWriter(@"VNSiteration.txt");
-            StreamWriter resultwriter = new StreamWriter(@"VNSresult.txt");
-            StreamWriter statswriter = new StreamWriter(@"VNSstats.txt");
+            using StreamWriter logwriter = new StreamWriter(@"VNSlog.txt");
+            using StreamWriter iterationwriter = new StreamWriter(@"VNSiteration.txt");
+            using StreamWriter resultwriter = new StreamWriter(@"VNSresult.txt");
+            using StreamWriter statswriter = new StreamWriter(@"VNSstats.txt");
             Random rnd = new Random(1);
             // Runs instance 9 only. The loop bounds choose which Ins folders are read.
             for (int insCount = 9; insCount <= 9; insCount++)
@@ -43,12 +43,14 @@ namespace VNS_timelimited_shortversion
                 double[] deltaK = new double[K];
 
                 // DelDates.txt must hold at least K lines, one delivery date per line.
+                TRD.Close();
                 TRD = new StreamReader(dataPath + @"/DelDates.txt");
                 for (int k = 0; k < K; k++)
                 {
                     deltaread = TRD.ReadLine();
                     deltaK[k] = double.Parse(deltaread);
                 }
+                TRD.Close();
                 Container cont = new Container();
 
                 Job jobdata = new Job();
@@ -162,9 +164,8 @@ namespace VNS_timelimited_shortversion
                     resultwriter.WriteLine("P" + J + I + K + "_" + insCount + "\t" + bestobjective + "\t\t" + timediff);
                     resultwriter.Flush();
                 }
-                // Only the first stage's feasibility is checked here. cont.cij comes from the
-                // second stage, and if that stage failed, the reference is replaced with an unset
-                // value.
+                // Only the first stage's feasibility is checked here. cont.cij is the second stage's
+                // completion times, or the ones passed in if that stage failed.
                 if (cont.gapfeasbility)
                 {
                     resultXijk = cont.Xijk;
@@ -1278,6 +1279,7 @@ namespace VNS_timelimited_shortversion
                             completiontimesfromgap2[a] = model2.GetCjvalue(a);
                             completiontimesforlineup[a] = completiontimesfromgap2[a];
                         }
+                        model2.EndModel();
 
 
                     }
@@ -1287,6 +1289,7 @@ namespace VNS_timelimited_shortversion
                         Console.WriteLine("gap2 not optimal");
                         logwriter.WriteLine("gap2 not optimal_____status____" + status2);
                         gap2feas = false;
+                        model2.EndModel();
                         break;
                     }
 
@@ -1345,6 +1348,7 @@ namespace VNS_timelimited_shortversion
             // Xijk is left all zero when the first model is not optimal. The caller copies it into
             // bestresultXijk regardless, so the next neighbourhood sees no job-to-date assignment.
             cont.Xijk = Xijk;
+            cont.cij = Cij;
             cont.gap2feas = gap2feas;
             cont.gapfeasbility = gapfeas;
             cont.improvement = improvement;
