@@ -125,6 +125,7 @@ namespace TalviVio
             line = txtR.ReadLine();
             V = Double.Parse(line);
             Vj = new double[J];
+            txtR.Close();
             txtR = new StreamReader(path + "/jobsize.txt");
             line = "";
             for (int j = 0; j < J; j++)
@@ -133,6 +134,7 @@ namespace TalviVio
                 Vj[j] = (double.Parse(line));
             }
             rj = new double[J];
+            txtR.Close();
             txtR = new StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < J; j++)
@@ -141,6 +143,7 @@ namespace TalviVio
                 rj[j] = (double.Parse(line));
             }
             ej = new double[J];
+            txtR.Close();
             txtR = new StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int j = 0; j < J; j++)
@@ -148,6 +151,7 @@ namespace TalviVio
                 line = txtR.ReadLine();
                 ej[j] = (double.Parse(line));
             }
+            txtR.Close();
             txtR = new StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
             for (int j = 0; j < J; j++)
@@ -156,21 +160,23 @@ namespace TalviVio
                 tj[j] = (double.Parse(line));
             }
             Pj = new double[J];
+            txtR.Close();
             txtR = new StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR.ReadLine();
                 Pj[j] = (double.Parse(line));
             }
+            txtR.Close();
             dj = new double[J];
-            TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
+            using TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR2.ReadLine();
                 dj[j] = (double.Parse(line));
             }
             deltaK = new double[K];
-            TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
+            using TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
             for (int j = 0; j < K; j++)
             {
                 line = txtR3.ReadLine();

@@ -7,9 +7,9 @@ namespace TalviVio
     {
         static void Main(string[] args)
         {
-            StreamWriter resultfile = new StreamWriter(@"resultarne.txt");
-            StreamWriter resultexcelfile = new StreamWriter(@"resultarneexcel.txt");
-            StreamWriter resultexcelFIRSTPARTfile = new StreamWriter(@"resultarnefirstpartexcel.txt");
+            using StreamWriter resultfile = new StreamWriter(@"resultarne.txt");
+            using StreamWriter resultexcelfile = new StreamWriter(@"resultarneexcel.txt");
+            using StreamWriter resultexcelFIRSTPARTfile = new StreamWriter(@"resultarnefirstpartexcel.txt");
             // Instances are read from folders Ins1 through Ins16; a missing folder stops the whole
             // batch.
             for (int run = 1; run <= 16; run++)
@@ -25,7 +25,7 @@ namespace TalviVio
                 DateTime start = DateTime.Now;
                 string path;
                 path = @"Instances/Ins" + run;
-                TextReader parametersdoc = new StreamReader(path + @"/param.txt");
+                using TextReader parametersdoc = new StreamReader(path + @"/param.txt");
                 string line = "";
                 // The first two lines of param.txt are skipped; the third onward give items, jobs,
                 // machines and the overtime limit, in that order.
@@ -76,15 +76,14 @@ namespace TalviVio
 
                 }
                 // Mi[i] collects every machine index j that item i used in the first solution in
-                // any k. An item can gain the same j more than once if several k are positive, so
-                // the lists may hold duplicates.
+                // any k. Only values above 0.5 count, so solver noise near zero adds no index.
                 for (int i = 0; i < Zenrevio.I; i++)
                 {
                     for (int j = 0; j < Zenrevio.J; j++)
                     {
                         for (int k = 0; k < Zenrevio.K; k++)
                         {
-                            if (result[i, j, k] > 0)
+                            if (result[i, j, k] > 0.5)
                             {
                                 Mi[i].Add(j);
                             }
@@ -187,7 +186,7 @@ namespace TalviVio
                 resultexcelfile.Flush();
                 resultexcelFIRSTPARTfile.Flush();
             }
-            // The first-part file is flushed every run but not closed here.
+            // The first-part file is flushed every run and closed by its using declaration.
             resultfile.Close();
             resultexcelfile.Close();
         }

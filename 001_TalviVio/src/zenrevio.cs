@@ -87,6 +87,7 @@ namespace TalviVio
             Pj = new double[J];
             // Each data file needs at least J lines, or K lines for DelDates.txt, of numbers that
             // double.Parse can read. A short file gives a null line and Parse throws.
+            txtR.Close();
             txtR = new StreamReader(path + "/ProcessingTime.txt");
             for (int j = 0; j < J; j++)
             {
@@ -94,20 +95,21 @@ namespace TalviVio
                 Pj[j] = (double.Parse(line));
             }
             dj = new double[J];
-            TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
+            using TextReader txtR2 = new StreamReader(path + "/DueDate.txt");
             for (int j = 0; j < J; j++)
             {
                 line = txtR2.ReadLine();
                 dj[j] = (double.Parse(line));
             }
             deltaK = new double[K];
-            TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
+            using TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
             for (int j = 0; j < K; j++)
             {
                 line = txtR3.ReadLine();
                 deltaK[j] = (double.Parse(line));
             }
             rj = new double[J];
+            txtR.Close();
             txtR = new StreamReader(path + "/readytime.txt");
             line = "";
             for (int j = 0; j < J; j++)
@@ -115,6 +117,7 @@ namespace TalviVio
                 line = txtR.ReadLine();
                 rj[j] = (double.Parse(line));
             }
+            txtR.Close();
         }
 
         private void CreateConstraints()
