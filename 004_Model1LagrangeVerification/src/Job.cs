@@ -53,6 +53,7 @@ namespace Model1LagrangeVerification
             
 
             double[] rj = new double[N];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int i = 0; i < N; i++)
@@ -62,12 +63,14 @@ namespace Model1LagrangeVerification
             }
 
            double[] Pj = new double[N];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int i = 0; i < N; i++)
             {
                 line = tr.ReadLine();
                 Pj[i] = double.Parse(line);
             }
+            tr.Close();
 
             Job[] jobs = new Job[N];
 

@@ -148,6 +148,7 @@ namespace Model1LagrangeVerification
             V = double.Parse(line);
 
             Vj = new double[J];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/jobsize.txt");
             line = "";
             for (int i = 0; i < J; i++)
@@ -157,6 +158,7 @@ namespace Model1LagrangeVerification
             }
 
             rj = new double[J];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/readytime.txt");
             line = "";
             for (int i = 0; i < J; i++)
@@ -166,6 +168,7 @@ namespace Model1LagrangeVerification
             }
 
             ej = new double[J];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/earlypenalty.txt");
             line = "";
             for (int i = 0; i < J; i++)
@@ -174,6 +177,7 @@ namespace Model1LagrangeVerification
                 ej[i] = double.Parse(line);
             }
 
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
 
@@ -184,15 +188,17 @@ namespace Model1LagrangeVerification
             }
 
             Pj = new double[J];
+            tr.Close();
             tr = new System.IO.StreamReader(path + "/ProcessingTime.txt");
             for (int i = 0; i < J; i++)
             {
                 line = tr.ReadLine();
                 Pj[i] = double.Parse(line);
             }
+            tr.Close();
 
             dj = new double[J];
-            System.IO.TextReader tr1 = new System.IO.StreamReader(path + "/DueDate.txt");
+            using System.IO.TextReader tr1 = new System.IO.StreamReader(path + "/DueDate.txt");
             for (int i = 0; i < J; i++)
             {
                 line = tr1.ReadLine();
@@ -200,7 +206,7 @@ namespace Model1LagrangeVerification
             }
 
             deltaK = new double[K];
-            System.IO.TextReader tr2 = new System.IO.StreamReader(path + "/DelDates.txt");
+            using System.IO.TextReader tr2 = new System.IO.StreamReader(path + "/DelDates.txt");
             for (int i = 0; i < K; i++)
             {
                 line = tr2.ReadLine();

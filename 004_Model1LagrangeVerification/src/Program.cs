@@ -13,8 +13,8 @@ namespace Model1LagrangeVerification
         /// </summary>
         static void Main(string[] args)
         {
-            System.IO.StreamWriter outputText = new System.IO.StreamWriter(@"resultlagverification.txt");
-            System.IO.StreamWriter excel = new System.IO.StreamWriter(@"lagverificationexcel.txt");
+            using System.IO.StreamWriter outputText = new System.IO.StreamWriter(@"resultlagverification.txt");
+            using System.IO.StreamWriter excel = new System.IO.StreamWriter(@"lagverificationexcel.txt");
             for (int w = 1; w <= 16; w++)
             {
                 DateTime first = DateTime.Now;
@@ -24,7 +24,7 @@ namespace Model1LagrangeVerification
 
                 // Reads param.txt here only for NC, N and K. The model reads the same file again
                 // for its own counts.
-                System.IO.TextReader tr = new System.IO.StreamReader(path + "/param.txt");
+                using System.IO.TextReader tr = new System.IO.StreamReader(path + "/param.txt");
                 string line = "";
                 line = tr.ReadLine();
                 line = tr.ReadLine();
@@ -174,7 +174,7 @@ namespace Model1LagrangeVerification
                 }
                 model1.EndModel();
                 // Flushing after each instance keeps earlier rows if a later instance fails.
-                // outputText is only written out on Close.
+                // outputText is written out on Close, or by its using declaration if one fails.
                 excel.Flush();
             }
             excel.Close();
