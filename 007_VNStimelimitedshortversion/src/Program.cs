@@ -159,11 +159,6 @@ namespace VNS_timelimited_shortversion
 
                 iterationwriter.Flush();
                 resultwriter.Flush();
-                if (timediff > 3600)
-                {
-                    resultwriter.WriteLine("P" + J + I + K + "_" + insCount + "\t" + bestobjective + "\t\t" + timediff);
-                    resultwriter.Flush();
-                }
                 // Only the first stage's feasibility is checked here. cont.cij is the second stage's
                 // completion times, or the ones passed in if that stage failed.
                 if (cont.gapfeasbility)
@@ -212,7 +207,7 @@ namespace VNS_timelimited_shortversion
                 // incumbent and the iteration ends early, so the next pass restarts at N1. On no
                 // improvement, the local copies are reset from the incumbent before the next
                 // neighbourhood runs.
-                while (timediff < 3600.0)
+                while (true)
                 {
                     N1count++;
                     logwriter.WriteLine("entering N1");
@@ -820,7 +815,6 @@ namespace VNS_timelimited_shortversion
 
                 timeelapsed = DateTime.Now;
                 timediff = (Convert.ToDouble(timeelapsed.Ticks - start.Ticks)) / 10000000;
-                resultwriter.WriteLine("P" + J.ToString() + I.ToString() + K.ToString() + "_" + insCount + "\t" + bestobjective + "\t\t" + timediff);
                 statswriter.WriteLine("P" + J.ToString() + I.ToString() + K.ToString() + "_" + insCount + "\t" + bestobjective + "\t\t" + timediff);
                 statswriter.WriteLine("N1" + "\t" + N1count.ToString() + "\t" + "N1improve" + "\t" + N1improve.ToString());
                 statswriter.WriteLine("N2" + "\t" + N2count.ToString() + "\t" + "N2improve" + "\t" + N2improve.ToString());
