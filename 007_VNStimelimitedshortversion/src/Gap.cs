@@ -87,14 +87,11 @@ namespace VNS_timelimited_shortversion
 
             }
 
-            deltaK = new double[K];
-            // The array allocated just above is replaced by the caller's array, which is shared,
-            // not copied.
+            // The caller's array is shared, not copied.
             deltaK = deldates;
             Tijk = new double[I, J, K];
-            cij = new double[I, J];
             Eijk = new double[I, J, K];
-            // Also shares the caller's array; the zero-filled allocation above is discarded.
+            // Also shares the caller's array.
             cij = completion;
             for (int i = 0; i < I; i++)
             {

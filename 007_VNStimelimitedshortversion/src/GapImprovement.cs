@@ -177,12 +177,10 @@ namespace VNS_timelimited_shortversion
                 dj[j] = jobdata[j].duedate;
 
             }
-            deltaK = new double[K];
-            // Keeps a reference to the caller's array; the allocation above is discarded.
+            // Keeps a reference to the caller's array.
             deltaK = deldates;
             Tj = new double[J];
-            double[] temp;
-            temp = new double[K];
+            double[] temp = new double[K];
             
             for (int j = 0; j < J; j++)
             {

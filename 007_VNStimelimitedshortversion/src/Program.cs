@@ -23,23 +23,23 @@ namespace VNS_timelimited_shortversion
 
                 String dataPath = @"Instances/Ins" + insCount;
 
-                // param.txt holds one value per line, in this order: deltaS, maxS, I (machines), J
-                // (jobs), K (delivery dates) and maxp. A missing line makes the parse throw.
+                // param.txt holds one value per line, in this order: deltaS, maxp, I (machines), J
+                // (jobs), K (delivery dates) and V. A missing line makes the parse throw.
                 TextReader TRD = new StreamReader(dataPath + @"/param.txt");
-                String deltaread = "";
-                deltaread = TRD.ReadLine();
-                double deltaS = double.Parse(deltaread);
-                deltaread = TRD.ReadLine();
-                double maxS = double.Parse(deltaread);
+                String line = "";
+                line = TRD.ReadLine();
+                double deltaS = double.Parse(line);
+                line = TRD.ReadLine();
+                double maxp = double.Parse(line);
 
-                deltaread = TRD.ReadLine();
-                int I = int.Parse(deltaread);
-                deltaread = TRD.ReadLine();
-                int J = int.Parse(deltaread);
-                deltaread = TRD.ReadLine();
-                int K = int.Parse(deltaread);
-                deltaread = TRD.ReadLine();
-                double maxp = double.Parse(deltaread);
+                line = TRD.ReadLine();
+                int I = int.Parse(line);
+                line = TRD.ReadLine();
+                int J = int.Parse(line);
+                line = TRD.ReadLine();
+                int K = int.Parse(line);
+                line = TRD.ReadLine();
+                double V = double.Parse(line);
                 double[] deltaK = new double[K];
 
                 // DelDates.txt must hold at least K lines, one delivery date per line.
@@ -47,8 +47,8 @@ namespace VNS_timelimited_shortversion
                 TRD = new StreamReader(dataPath + @"/DelDates.txt");
                 for (int k = 0; k < K; k++)
                 {
-                    deltaread = TRD.ReadLine();
-                    deltaK[k] = double.Parse(deltaread);
+                    line = TRD.ReadLine();
+                    deltaK[k] = double.Parse(line);
                 }
                 TRD.Close();
                 Container cont = new Container();
@@ -84,7 +84,7 @@ namespace VNS_timelimited_shortversion
                 double[,] localCij = new double[I, J];
                 double[] cj = new double[J];
                 double[] localcj = new double[J];
-                int gapimprove = 0;
+                int noimprovement = 0;
                 int N1count = 0;
                 int N1improve = 0;
                 int N2count = 0;
@@ -99,22 +99,18 @@ namespace VNS_timelimited_shortversion
 
                 // The full model is solved once for a starting point. Its assignment seeds the job
                 // sequence and Cij for the search.
-                TimeLimited model = new TimeLimited(initialjobsdata, deltaS, maxS, I, J, K, maxp, deltaK);
+                TimeLimited model = new TimeLimited(initialjobsdata, deltaS, maxp, I, J, K, V, deltaK);
                 Cplex.Status solutionstatu = model.SolveModel();
                 logwriter.WriteLine("solving problem" + "\t" + "P" + model.J + model.I + model.K + "_" + insCount + "\t");
                 logwriter.Flush();
-                double[,,] resultXijk = new double[model.I, model.J, model.K];
-                resultXijk = model.GetXijVariables();
-                double[,,] bestresultXijk = new double[I, J, K];
-                bestresultXijk = model.GetXijVariables();
-                double[] resultcj = new double[J];
-                resultcj = model.GetCompletionTimes();
+                double[,,] resultXijk = model.GetXijVariables();
+                double[,,] bestresultXijk = model.GetXijVariables();
+                double[] resultcj = model.GetCompletionTimes();
                 // resultcj is consumed here: every entry becomes +infinity. Completion times are
                 // read again from the model below for that reason.
                 Getsequencefromcompletiontimes(resultcj, I, K, J, resultXijk, machineallocation);
                 double bestobjective = double.PositiveInfinity;
-                double obj = double.PositiveInfinity;
-                obj = model.GetObjectiveValueofModel();
+                double obj = model.GetObjectiveValueofModel();
                 if (obj < bestobjective)
                 {
                     bestobjective = obj;
@@ -153,7 +149,7 @@ namespace VNS_timelimited_shortversion
                 double remaintime = 3600.0 - timediff;
                 // Applies the two solver stages to the initial solution. machineallocation and Cij
                 // may be re-sequenced in place when the second stage is feasible.
-                cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, machineallocation, Cij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, machineallocation, Cij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
                 timeelapsed = DateTime.Now;
                 timediff = (Convert.ToDouble(timeelapsed.Ticks - start.Ticks)) / 10000000;
 
@@ -214,7 +210,7 @@ namespace VNS_timelimited_shortversion
                     // N1 to N5 mutate localmachineallocation in place. Completion times are
                     // rebuilt from the new sequence and then spread into localCij before the model
                     // reads them.
-                    localmachineallocation = Neighborhood1(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxS, localcj, tardinessjobbased);
+                    localmachineallocation = Neighborhood1(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxp, localcj, tardinessjobbased);
                     UpdateCj(localmachineallocation, initialjobsdata, localcj, I);
                     ConvertCjtoCij(I, J, localmachineallocation, localcj, localCij);
                     timeelapsed = DateTime.Now;
@@ -228,7 +224,7 @@ namespace VNS_timelimited_shortversion
                         break;
                     }
                     remaintime = 3600.0 - timediff;
-                    cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                    cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
 
                     // The solver's assignment is copied even without an improvement, but the reset
                     // block below overwrites it from resultXijk when there is none.
@@ -293,12 +289,12 @@ namespace VNS_timelimited_shortversion
                         bestobjective = cont.bestobj;
                         bestallocation = cont.bestallocation;
                     }
-                    bool n3loop = false;
+                    bool n2loop = false;
                     // No improvement: restore all local state from the incumbent so that the next
                     // neighbourhood starts from the best known solution.
                     if (!(cont.improvement))
                     {
-                        n3loop = true;
+                        n2loop = true;
                         for (int i = 0; i < I; i++)
                         {
                             localmachineallocation[i].Clear();
@@ -334,11 +330,11 @@ namespace VNS_timelimited_shortversion
                     }
 
 
-                    if (n3loop)
+                    if (n2loop)
                     {
                         logwriter.WriteLine("enteringN2");
                         N2count++;
-                        localmachineallocation = Neighborhood2(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxS, localcj, tardinessjobbased);
+                        localmachineallocation = Neighborhood2(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxp, localcj, tardinessjobbased);
                         UpdateCj(localmachineallocation, initialjobsdata, localcj, I);
                         ConvertCjtoCij(I, J, localmachineallocation, localcj, localCij);
                         timeelapsed = DateTime.Now;
@@ -350,7 +346,7 @@ namespace VNS_timelimited_shortversion
                             break;
                         }
                         remaintime = 3600.0 - timediff;
-                        cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                        cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
 
                         for (int i = 0; i < I; i++)
                         {
@@ -408,10 +404,10 @@ namespace VNS_timelimited_shortversion
                             resultwriter.Flush();
                             break;
                         }
-                        bool n4loop = false;
+                        bool n3loop = false;
                         if (!(cont.improvement))
                         {
-                            n4loop = true;
+                            n3loop = true;
                             for (int i = 0; i < I; i++)
                             {
                                 localmachineallocation[i].Clear();
@@ -445,11 +441,11 @@ namespace VNS_timelimited_shortversion
                                 }
                             }
                         }
-                        if (n4loop)
+                        if (n3loop)
                         {
                             logwriter.WriteLine("entering n3");
                             N3count++;
-                            localmachineallocation = Neighborhood3(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxS, localcj, tardinessjobbased);
+                            localmachineallocation = Neighborhood3(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxp, localcj, tardinessjobbased);
                             UpdateCj(localmachineallocation, initialjobsdata, localcj, I);
                             ConvertCjtoCij(I, J, localmachineallocation, localcj, localCij);
                             timeelapsed = DateTime.Now;
@@ -461,7 +457,7 @@ namespace VNS_timelimited_shortversion
                                 break;
                             }
                             remaintime = 3600.0 - timediff;
-                            cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                            cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
                             for (int i = 0; i < I; i++)
                             {
                                 for (int j = 0; j < J; j++)
@@ -518,10 +514,10 @@ namespace VNS_timelimited_shortversion
                                 resultwriter.Flush();
                                 break;
                             }
-                            bool n5loop = false;
+                            bool n4loop = false;
                             if (!(cont.improvement))
                             {
-                                n5loop = true;
+                                n4loop = true;
                                 for (int i = 0; i < I; i++)
                                 {
                                     localmachineallocation[i].Clear();
@@ -558,11 +554,11 @@ namespace VNS_timelimited_shortversion
 
                             }
 
-                            if (n5loop)
+                            if (n4loop)
                             {
                                 N4count++;
                                 logwriter.WriteLine("entering n4");
-                                localmachineallocation = Neighborhood4(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxS, localcj, tardinessjobbased);
+                                localmachineallocation = Neighborhood4(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxp, localcj, tardinessjobbased);
                                 UpdateCj(localmachineallocation, initialjobsdata, localcj, I);
                                 ConvertCjtoCij(I, J, localmachineallocation, localcj, localCij);
                                 timeelapsed = DateTime.Now;
@@ -574,7 +570,7 @@ namespace VNS_timelimited_shortversion
                                     break;
                                 }
                                 remaintime = 3600.0 - timediff;
-                                cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                                cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
                                 for (int i = 0; i < I; i++)
                                 {
                                     for (int j = 0; j < J; j++)
@@ -632,10 +628,10 @@ namespace VNS_timelimited_shortversion
                                     resultwriter.Flush();
                                     break;
                                 }
-                                bool n6loop = false;
+                                bool n5loop = false;
                                 if (!(cont.improvement))
                                 {
-                                    n6loop = true;
+                                    n5loop = true;
                                     for (int i = 0; i < I; i++)
                                     {
                                         localmachineallocation[i].Clear();
@@ -670,10 +666,10 @@ namespace VNS_timelimited_shortversion
                                     }
                                 }
 
-                                if (n6loop)
+                                if (n5loop)
                                 {
                                     N5count++;
-                                    localmachineallocation = Neighborhood5(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxS, localcj, tardinessjobbased);
+                                    localmachineallocation = Neighborhood5(I, J, K, localmachineallocation, initialjobsdata, bestresultXijk, deltaK, deltaS, rnd, maxp, localcj, tardinessjobbased);
                                     UpdateCj(localmachineallocation, initialjobsdata, localcj, I);
                                     ConvertCjtoCij(I, J, localmachineallocation, localcj, localCij);
                                     timeelapsed = DateTime.Now;
@@ -685,7 +681,7 @@ namespace VNS_timelimited_shortversion
                                         break;
                                     }
                                     remaintime = 3600.0 - timediff;
-                                    cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, maxp, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
+                                    cont = ApplyGapAndGapImprovement(I, J, K, initialjobsdata, localmachineallocation, localCij, deltaK, deltaS, V, bestobjective, bestallocation, bestcompletiontimes, logwriter, remaintime);
 
                                     for (int i = 0; i < I; i++)
                                     {
@@ -783,7 +779,7 @@ namespace VNS_timelimited_shortversion
                                     // improvement.
                                     if (!(cont.improvement))
                                     {
-                                        gapimprove++;
+                                        noimprovement++;
                                     }
 
 
@@ -797,7 +793,7 @@ namespace VNS_timelimited_shortversion
                     }
 
                     // Stops after 500 unimproved full passes, even if time remains.
-                    if (gapimprove == 500)
+                    if (noimprovement == 500)
                     {
                         timeelapsed = DateTime.Now;
                         timediff = (Convert.ToDouble(timeelapsed.Ticks - start.Ticks)) / 10000000;
@@ -837,14 +833,13 @@ namespace VNS_timelimited_shortversion
         }
         /// <summary>
         /// Takes a random job from the most tardy machine and pairs it with any other job whose
-        /// ready time is within maxp. At random, it either swaps the two in place or moves the
+        /// ready time is within V. At random, it either swaps the two in place or moves the
         /// chosen job to just after the partner. The window doubles until a partner exists. With J
         /// = 1 there is never one, so the loop does not end.
         /// </summary>
         private static List<int>[] Neighborhood3(int I, int J, int K, List<int>[] machineallocation, Job[] initialjobsdata, double[,,] resultXijk, double[] deltaK, double deltaS, Random rnd, double maxp, double[] cj, double[] ej)
         {
-            double[] tardinesseachmachine = new double[I];
-            tardinesseachmachine = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata, resultXijk, deltaK, ej);
+            double[] tardinesseachmachine = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata, resultXijk, deltaK, ej);
             // Ties go to the lowest machine index.
             int maxindex = Array.IndexOf(tardinesseachmachine, tardinesseachmachine.Max());
             if (machineallocation[maxindex].Count > 0)
@@ -888,14 +883,14 @@ namespace VNS_timelimited_shortversion
                         int insertfirst = rnd.Next(0, 2);
                         if (insertfirst == 0)
                         {
-                            int jobshouldgotsneighborhoud = machineallocation[requiredmachine].IndexOf(requiredmachinesjob);
+                            int indexonneighbour = machineallocation[requiredmachine].IndexOf(requiredmachinesjob);
                             machineallocation[maxindex][jobcount] = requiredmachinesjob;
-                            machineallocation[requiredmachine][jobshouldgotsneighborhoud] = selectedjob;
+                            machineallocation[requiredmachine][indexonneighbour] = selectedjob;
                         }
                         else
                         {
-                            int newindeexforselectedmachineonrequiredmachine = machineallocation[requiredmachine].IndexOf(requiredmachinesjob) + 1;
-                            machineallocation[requiredmachine].Insert(newindeexforselectedmachineonrequiredmachine, selectedjob);
+                            int newindex = machineallocation[requiredmachine].IndexOf(requiredmachinesjob) + 1;
+                            machineallocation[requiredmachine].Insert(newindex, selectedjob);
                             machineallocation[maxindex].Remove(selectedjob);
                         }
                         break;
@@ -1011,8 +1006,7 @@ namespace VNS_timelimited_shortversion
         /// </summary>
         private static List<int>[] Neighborhood2(int I, int J, int K, List<int>[] machineallocation, Job[] initialjobsdata, double[,,] Xijk, double[] deldates, double deltaS, Random rnd, double maxp, double[] completiontimes, double[] tardinesspenalty)
         {
-            double[] localtotaltardy = new double[I];
-            localtotaltardy = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata, Xijk, deldates, tardinesspenalty);
+            double[] localtotaltardy = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata, Xijk, deldates, tardinesspenalty);
             int machinewithmaxtardiness = Array.IndexOf(localtotaltardy, localtotaltardy.Max());
             if (machineallocation[machinewithmaxtardiness].Count > 0)
             {
@@ -1024,18 +1018,18 @@ namespace VNS_timelimited_shortversion
                 }
                 while (true)
                 {
-                    int requreiredournument = rnd.Next(0, localmachineallocation.Count());
+                    int selectedjobcount = rnd.Next(0, localmachineallocation.Count());
 
-                    int requireddurnumentjob = localmachineallocation[requreiredournument];
+                    int selectedjob = localmachineallocation[selectedjobcount];
                     // Removes the candidate so that each job is tried at most once, which bounds
                     // the loop by the number of jobs on that machine.
-                    localmachineallocation.Remove(requireddurnumentjob);
+                    localmachineallocation.Remove(selectedjob);
                     for (int a = 0; a < I; a++)
                     {
                         foreach (var item in machineallocation[a])
                         {
-                            if (item != requireddurnumentjob && initialjobsdata[requireddurnumentjob].processingtime >= initialjobsdata[item].processingtime && completiontimes[requireddurnumentjob] - initialjobsdata[requireddurnumentjob].processingtime > initialjobsdata[item].readytime
-                                && initialjobsdata[item].readytime - initialjobsdata[requireddurnumentjob].readytime > -maxp)
+                            if (item != selectedjob && initialjobsdata[selectedjob].processingtime >= initialjobsdata[item].processingtime && completiontimes[selectedjob] - initialjobsdata[selectedjob].processingtime > initialjobsdata[item].readytime
+                                && initialjobsdata[item].readytime - initialjobsdata[selectedjob].readytime > -maxp)
                             {
                                 jobstoswapping.Add(item);
                             }
@@ -1054,11 +1048,11 @@ namespace VNS_timelimited_shortversion
                             }
                         }
                         int indexonneighbour = machineallocation[machinewithjobtoswap].IndexOf(jobetoswap);
-                        int indexonarrmyy = machineallocation[machinewithmaxtardiness].IndexOf(requireddurnumentjob);
+                        int indexofselectedjob = machineallocation[machinewithmaxtardiness].IndexOf(selectedjob);
                         // Both positions are taken before writing, so the two jobs trade places
                         // exactly. If they are on the same machine, this reorders that machine.
-                        machineallocation[machinewithmaxtardiness][indexonarrmyy] = jobetoswap;
-                        machineallocation[machinewithjobtoswap][indexonneighbour] = requireddurnumentjob;
+                        machineallocation[machinewithmaxtardiness][indexofselectedjob] = jobetoswap;
+                        machineallocation[machinewithjobtoswap][indexonneighbour] = selectedjob;
                         break;
                     }
                     else
@@ -1084,10 +1078,8 @@ namespace VNS_timelimited_shortversion
         /// </summary>
         private static List<int>[] Neighborhood1(int I, int J, int K, List<int>[] machineallocation, Job[] initialjobsdata, double[,,] Xijk, double[] deldates, double deltaS, Random rnd, double maxp, double[] completiontimes, double[] tardinesspenalty)
         {
-            double[] tardinesseachmachine = new double[I];
-            double[] idlenesseachmachine = new double[I];
-            tardinesseachmachine = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata,Xijk, deldates,tardinesspenalty);
-            idlenesseachmachine = CalculateIdlenessForEachMachine(I, machineallocation, initialjobsdata, deltaS);
+            double[] tardinesseachmachine = CalculateTardinessForEachMachine(I, J, K, machineallocation, initialjobsdata,Xijk, deldates,tardinesspenalty);
+            double[] idlenesseachmachine = CalculateIdlenessForEachMachine(I, machineallocation, initialjobsdata, deltaS);
             int tardinesmachineindex = Array.IndexOf(tardinesseachmachine, tardinesseachmachine.Max());
             int idlenessmachineindex = Array.IndexOf(idlenesseachmachine, idlenesseachmachine.Max());
             // Keeps source and target distinct. The second-largest idleness is chosen instead when
@@ -1125,8 +1117,8 @@ namespace VNS_timelimited_shortversion
                             int selectedjobonidlenessmachinecount = rnd.Next(0, potentionaltopair.Count);
                             int selectedjobtopair = potentionaltopair[selectedjobonidlenessmachinecount];
                             // The +1 places the moved job immediately after its partner.
-                            int neighboiurpredecter = machineallocation[idlenessmachineindex].IndexOf(selectedjobtopair) + 1;
-                            machineallocation[idlenessmachineindex].Insert(neighboiurpredecter, selectedjob);
+                            int newindex = machineallocation[idlenessmachineindex].IndexOf(selectedjobtopair) + 1;
+                            machineallocation[idlenessmachineindex].Insert(newindex, selectedjob);
                             machineallocation[tardinesmachineindex].Remove(selectedjob);
                             break;
                         }
@@ -1395,10 +1387,10 @@ namespace VNS_timelimited_shortversion
                             }
                         }
                         // Positions are read before either write, so the two jobs exchange places.
-                        int jobshouldgotsneighborhoud = machineallocation[requiredmachine].IndexOf(requiredmachinesjob);
-                        int indexonarrmyy = machineallocation[machineindex].IndexOf(selectedjob);
-                        machineallocation[machineindex][indexonarrmyy] = requiredmachinesjob;
-                        machineallocation[requiredmachine][jobshouldgotsneighborhoud] = selectedjob;
+                        int indexonneighbour = machineallocation[requiredmachine].IndexOf(requiredmachinesjob);
+                        int indexofselectedjob = machineallocation[machineindex].IndexOf(selectedjob);
+                        machineallocation[machineindex][indexofselectedjob] = requiredmachinesjob;
+                        machineallocation[requiredmachine][indexonneighbour] = selectedjob;
                         break;
                     }
                     else
@@ -1437,20 +1429,17 @@ namespace VNS_timelimited_shortversion
                 {
                     if (machineallocation[a].Contains(selectedjob))
                     {
-                        // The variable names are crossed, but each job's index is looked up in the
-                        // machine recorded for it. The writes below therefore swap the two jobs
-                        // correctly.
-                        requiredmachinejob2 = a;
+                        requiredmachinejob1 = a;
                     }
                     if (machineallocation[a].Contains(selectedjob2))
                     {
-                        requiredmachinejob1 = a;
+                        requiredmachinejob2 = a;
                     }
                 }
-                int neighborhoodbeforeswap1 = machineallocation[requiredmachinejob2].IndexOf(selectedjob);
-                int neighborhoodbeforeswap2 = machineallocation[requiredmachinejob1].IndexOf(selectedjob2);
-                machineallocation[requiredmachinejob2][neighborhoodbeforeswap1] = selectedjob2;
-                machineallocation[requiredmachinejob1][neighborhoodbeforeswap2] = selectedjob;
+                int indexofselectedjob = machineallocation[requiredmachinejob1].IndexOf(selectedjob);
+                int indexofselectedjob2 = machineallocation[requiredmachinejob2].IndexOf(selectedjob2);
+                machineallocation[requiredmachinejob1][indexofselectedjob] = selectedjob2;
+                machineallocation[requiredmachinejob2][indexofselectedjob2] = selectedjob;
             }
             return machineallocation;
         }
