@@ -27,25 +27,21 @@ namespace TalviVio
                 path = @"Instances/Ins" + run;
                 using TextReader parametersdoc = new StreamReader(path + @"/param.txt");
                 string line = "";
-                // The first two lines of param.txt are skipped; the third onward give items, jobs,
-                // machines and the overtime limit, in that order.
+                // The first two lines of param.txt are skipped; the third onward give machines,
+                // jobs, delivery dates and the vehicle capacity, in that order.
                 line = parametersdoc.ReadLine();
                 line = parametersdoc.ReadLine();
-                line = parametersdoc.ReadLine();
-                int numberOfItems = int.Parse(line);
-                line = parametersdoc.ReadLine();
-                int numberOfJobs = int.Parse(line);
                 line = parametersdoc.ReadLine();
                 int numberOfMachines = int.Parse(line);
                 line = parametersdoc.ReadLine();
-                double maxOverTimeAMachine = double.Parse(line);
-                double[] maxOverTimeAMachineFromFile = new double[numberOfJobs];
+                int numberOfJobs = int.Parse(line);
+                line = parametersdoc.ReadLine();
+                int numberOfDeliveryDates = int.Parse(line);
+                line = parametersdoc.ReadLine();
+                double vehicleCapacity = double.Parse(line);
                 zenrevio Zenrevio = new zenrevio(path);
                 ILOG.CPLEX.Cplex.Status status = Zenrevio.SolveModel();
-                double[,,] result = new double[Zenrevio.I, Zenrevio.J, Zenrevio.K];
-                // The array allocated above is replaced by the returned one, so the model's own
-                // dimensions decide the shape.
-                result = Zenrevio.GetXijVariables();
+                double[,,] result = Zenrevio.GetXijVariables();
                 for (int i = 0; i < Zenrevio.I; i++)
                 {
                     for (int j = 0; j < Zenrevio.J; j++)
@@ -67,15 +63,15 @@ namespace TalviVio
                 // The first model is ended here, but its variable values are still needed below;
                 // they are only read from the copied result array, not from the model.
                 Zenrevio.EndModel();
-                // Sized by the item count read from param.txt, while the loop below indexes by
+                // Sized by the machine count read from param.txt, while the loop below indexes by
                 // Zenrevio.I; both counts must agree or Mi[i] goes out of range.
-                List<int>[] Mi = new List<int>[numberOfItems];
-                for (int i = 0; i < numberOfItems; i++)
+                List<int>[] Mi = new List<int>[numberOfMachines];
+                for (int i = 0; i < numberOfMachines; i++)
                 {
                     Mi[i] = new List<int>();
 
                 }
-                // Mi[i] collects every machine index j that item i used in the first solution in
+                // Mi[i] collects every job index j that machine i held in the first solution in
                 // any k. Only values above 0.5 count, so solver noise near zero adds no index.
                 for (int i = 0; i < Zenrevio.I; i++)
                 {
@@ -99,8 +95,7 @@ namespace TalviVio
                 if (status == ILOG.CPLEX.Cplex.Status.Optimal)
                 {
                     Console.WriteLine(status.ToString());
-                    double[,,] result2 = new double[PartModel.I, PartModel.J, PartModel.K];
-                    result2 = PartModel.GetXijVariables(Mi);
+                    double[,,] result2 = PartModel.GetXijVariables(Mi);
                     for (int i = 0; i < PartModel.I; i++)
                     {
                         for (int j = 0; j < PartModel.J; j++)
@@ -115,8 +110,7 @@ namespace TalviVio
 
                         }
                     }
-                    double[,] YjlResult = new double[PartModel.J, PartModel.J];
-                    YjlResult = PartModel.GetYjlVariables(Mi);
+                    double[,] YjlResult = PartModel.GetYjlVariables(Mi);
                     for (int j = 0; j < PartModel.J; j++)
                     {
                         for (int l = 0; l < PartModel.J; l++)
@@ -127,8 +121,7 @@ namespace TalviVio
                             }
                         }
                     }
-                    double[] CjResult = new double[PartModel.J];
-                    CjResult = PartModel.GetCompletionTimes();
+                    double[] CjResult = PartModel.GetCompletionTimes();
                     for (int j = 0; j < PartModel.J; j++)
                     {
                         Console.WriteLine("C_" + j + ":" + CjResult[j]);

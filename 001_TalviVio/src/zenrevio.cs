@@ -103,10 +103,10 @@ namespace TalviVio
             }
             deltaK = new double[K];
             using TextReader txtR3 = new StreamReader(path + "/DelDates.txt");
-            for (int j = 0; j < K; j++)
+            for (int k = 0; k < K; k++)
             {
                 line = txtR3.ReadLine();
-                deltaK[j] = (double.Parse(line));
+                deltaK[k] = (double.Parse(line));
             }
             rj = new double[J];
             txtR.Close();
