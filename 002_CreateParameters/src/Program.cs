@@ -55,7 +55,7 @@ namespace CreateParameters
                                         int[] Gamma = new int[N];
                                         int[] Delta = new int[N];
                                         int[] Ready = new int[N];
-                                        int[] temp = new int[N];
+                                        int[] JobSize = new int[N];
                                         // One delivery date per period; Td must be a whole number
                                         // of at least 2 for the fill below.
                                         int[] d = new int[(Convert.ToInt32(Td))];
@@ -95,12 +95,12 @@ namespace CreateParameters
                                             // Job size is a tenth of processing time, rounded half
                                             // to even by Convert.ToInt32, e.g. 45 gives 4 and 55
                                             // gives 6.
-                                            temp[p] = Convert.ToInt32(Delta[p] * 0.1);
+                                            JobSize[p] = Convert.ToInt32(Delta[p] * 0.1);
                                         }
                                         double sum2 = 0;
                                         for (int p = 0; p < N; p++)
                                         {
-                                            sum2 = sum2 + temp[p];
+                                            sum2 = sum2 + JobSize[p];
                                         }
                                         // Example: sizes summing 400 with Td=8 and Mtf=0.8 give 50
                                         // + 1.25 = 51.25, written as 51.
@@ -109,8 +109,7 @@ namespace CreateParameters
 
                                         for (int p = 0; p < N; p++)
                                         {
-                                            Job temp1 = new Job(Delta[p], Ready[p], p + 1);
-                                            jobs[p] = temp1;
+                                            jobs[p] = new Job(Delta[p], Ready[p], p + 1);
                                         }
                                         for (int p = 0; p < N; p++)
                                         {
@@ -139,8 +138,8 @@ namespace CreateParameters
                                             // Each job goes to the machine with the smallest
                                             // accumulated load; IndexOf picks the lowest-numbered
                                             // machine on a tie.
-                                            double lapplemin1 = l.Min();
-                                            int machine_no_new = Array.IndexOf(l, lapplemin1);
+                                            double lmin = l.Min();
+                                            int machine_no_new = Array.IndexOf(l, lmin);
                                             // Completion on that machine is taken as its load plus
                                             // this job's processing and ready time, kept only if
                                             // it exceeds the machine's current last completion.
@@ -155,14 +154,14 @@ namespace CreateParameters
                                         // The last delivery date is the dispatch makespan
                                         // stretched by Cdd, e.g. 900 * 1.3 = 1170.
                                         int TaT = Convert.ToInt32(Cmax * Cdd);
-                                        int[] C_i_jplus7 = new int[N];
+                                        int[] EarliestCompletion = new int[N];
                                         for (int p = 0; p < N; p++)
                                         {
-                                            C_i_jplus7[p] = Delta[p] + Ready[p];
+                                            EarliestCompletion[p] = Delta[p] + Ready[p];
                                         }
                                         // The earliest delivery slot starts after the smallest
                                         // ready-plus-processing time of any job.
-                                        int L = C_i_jplus7.Min();
+                                        int L = EarliestCompletion.Min();
                                         // Example: TaT=1170, L=50, Td=8 gives 140, so dates run
                                         // 190, 330, ... and the eighth is forced to 1170.
                                         int interval = Convert.ToInt32((Convert.ToDouble(TaT) - Convert.ToDouble(L)) / Td);
@@ -197,7 +196,7 @@ namespace CreateParameters
                                         {
                                             // A job's due date is at least its own
                                             // ready-plus-processing time and below OmegaStar.
-                                            DueDate[p] = rgen.Next(C_i_jplus7[p], OmegaStar);
+                                            DueDate[p] = rgen.Next(EarliestCompletion[p], OmegaStar);
                                         }
 
                                         // Row columns follow the header: n, K, T, MFT/TPT, CDD,
@@ -226,7 +225,7 @@ namespace CreateParameters
                                         sw.Close();
                                         sw = new StreamWriter(path + @"/Ins" + (j) + @"/jobsize.txt");
                                         for (int p = 0; p < N; p++)
-                                            sw.WriteLine(temp[p]);
+                                            sw.WriteLine(JobSize[p]);
                                         sw.Close();
                                         sw = new StreamWriter(path + @"/Ins" + (j) + @"/ProcessingTime.txt");
                                         for (int p = 0; p < N; p++)
