@@ -61,7 +61,7 @@ namespace Tests
             Assert.Equal(Cplex.Status.Optimal, batch.SolveModel());
             Assert.Equal(Optimum("Batch"), batch.GetObjectiveValueofModel(), 4);
             double optimum = Optimum("Instances/Ins2");
-            var five = new Model1.InstanceScheduleModel();
+            var five = new Model1.InstanceFiveScheduler();
             Assert.Equal(Cplex.Status.Optimal, five.SolveModel());
             Assert.Equal(optimum, five.GetObjectiveValueofModel(), 4);
             var three = new Model1.InstanceThreeScheduler();

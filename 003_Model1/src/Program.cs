@@ -47,9 +47,7 @@ namespace Model1
                 if (result == Cplex.Status.Optimal)
                 {
                     Console.WriteLine(result.ToString());
-                    double[, ,] Xij = new double[m1.VehicleCount, m1.JobCount, m1.BatchCount];
-                    // The getter returns a new array, so the one allocated above is discarded.
-                    Xij = m1.GetXijVariables();
+                    double[, ,] Xij = m1.GetXijVariables();
                     for (int j = 0; j < m1.VehicleCount; j++)
                     {
                         for (int l = 0; l < m1.JobCount; l++)
@@ -66,8 +64,7 @@ namespace Model1
                         }
                     }
 
-                    double[,] Yjl = new double[m1.JobCount,m1.JobCount];
-                    Yjl = m1.GetYjlVariables();
+                    double[,] Yjl = m1.GetYjlVariables();
                     for(int j=0;j<m1.JobCount;j++)
                     {
                         for(int l=0;l<m1.JobCount;l++)
@@ -80,8 +77,7 @@ namespace Model1
                     }
 
 
-                    double[] Ci = new double[m1.JobCount];
-                    Ci = m1.GetCompletionTimes();
+                    double[] Ci = m1.GetCompletionTimes();
                     for(int j=0;j<m1.JobCount;j++)
                     {
                         Console.WriteLine("C_" + j + ":" + Ci[j]);

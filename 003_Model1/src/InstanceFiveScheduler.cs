@@ -10,7 +10,7 @@ namespace Model1
     /// This has the same formulation as BatchScheduleModel, but with one vehicle, seven slots and a
     /// fixed input folder.
     /// </summary>
-    class InstanceScheduleModel
+    class InstanceFiveScheduler
     {
         //model parameters
         public Int32 VehicleCount, JobCount, DeliveryCount;
@@ -49,7 +49,7 @@ namespace Model1
         private List<ICopyable> conscomplete3;
         private List<ICopyable> conscomplete4;
         private List<ICopyable> conscomplete5;
-        public InstanceScheduleModel()
+        public InstanceFiveScheduler()
         {
             // Counts are set here, so this call must precede every allocation below.
             InitializeParameters5();
