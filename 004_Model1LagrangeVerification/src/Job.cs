@@ -77,9 +77,7 @@ namespace Model1LagrangeVerification
 
             for (int i = 0; i < N; i++)
             {
-                Job temp = new Job(Pj[i], rj[i], i);
-
-                jobs[i] = temp;
+                jobs[i] = new Job(Pj[i], rj[i], i);
             }
             //to sort the ready times in descending order
             for (int i = 0; i < N; i++)

@@ -69,8 +69,7 @@ namespace Model1LagrangeVerification
                 if (status == Cplex.Status.Optimal)
                 {
                     Console.WriteLine(status.ToString());
-                    double[,,] X = new double[model1.I, model1.J, model1.K];
-                    X = model1.GetXijVariables(jobs);
+                    double[,,] X = model1.GetXijVariables(jobs);
                     for (int i = 0; i < model1.I; i++)
                     {
                         for (int j = 0; j < model1.J; j++)
@@ -83,8 +82,7 @@ namespace Model1LagrangeVerification
                         }
                     }
 
-                    double[,] Y = new double[model1.J, model1.J];
-                    Y = model1.GetYjlVariables(jobs);
+                    double[,] Y = model1.GetYjlVariables(jobs);
 
                     for (int i = 0; i < model1.J; i++)
                     {
@@ -94,8 +92,7 @@ namespace Model1LagrangeVerification
                                 Console.WriteLine("Y_" + i + "_" + j + ": " + Y[i, j]);
                         }
                     }
-                    double[] C = new double[model1.J];
-                    C = model1.GetCompletionTimes();
+                    double[] C = model1.GetCompletionTimes();
                     for (int i = 0; i < model1.J; i++)
                     {
                         Console.WriteLine("C_" + i + ":" + C[i]);
