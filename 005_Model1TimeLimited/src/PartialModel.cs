@@ -163,56 +163,56 @@ namespace Model1TimeLimited
         {
             TextReader reader = new StreamReader(path + "/param.txt");
 
-            string text = "";
-            text = reader.ReadLine();
-            this.deltaS = double.Parse(text);
-            text = reader.ReadLine();
+            string line = "";
+            line = reader.ReadLine();
+            this.deltaS = double.Parse(line);
+            line = reader.ReadLine();
             // maxp is read only so that the file position moves past its line.
-            this.maxp = double.Parse(text);
-            text = reader.ReadLine();
-            this.I = int.Parse(text);
-            text = reader.ReadLine();
-            this.J = int.Parse(text);
-            text = reader.ReadLine();
-            this.K = int.Parse(text);
-            text = reader.ReadLine();
-            this.V = double.Parse(text);
+            this.maxp = double.Parse(line);
+            line = reader.ReadLine();
+            this.I = int.Parse(line);
+            line = reader.ReadLine();
+            this.J = int.Parse(line);
+            line = reader.ReadLine();
+            this.K = int.Parse(line);
+            line = reader.ReadLine();
+            this.V = double.Parse(line);
 
             this.Vj = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/jobsize.txt");
-            text = "";
+            line = "";
             
             for(int j = 0; j < this.J; j++)
             {
                 
-                text = reader.ReadLine();
-                this.Vj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.Vj[j] = double.Parse(line);
             }
 
 
             this.rj = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/readytime.txt");
-            text = "";
+            line = "";
 
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.rj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.rj[j] = double.Parse(line);
             }
 
             this.ej = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/earlypenalty.txt");
-            text = "";
+            line = "";
 
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.ej[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.ej[j] = double.Parse(line);
             }
 
 
@@ -223,8 +223,8 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.tj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.tj[j] = double.Parse(line);
             }
 
 
@@ -235,8 +235,8 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.Pj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.Pj[j] = double.Parse(line);
             }
             reader.Close();
 
@@ -246,20 +246,19 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader2.ReadLine();
-                this.dj[j] = double.Parse(text);
+                line = reader2.ReadLine();
+                this.dj[j] = double.Parse(line);
             }
 
             this.deltaK = new double[this.K];
             using TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
-            // The loop variable indexes trips although it is named j; DelDates.txt must hold K
-            // lines.
-            for (int j = 0; j < this.K; j++)
+            // DelDates.txt must hold K lines.
+            for (int k = 0; k < this.K; k++)
             {
 
-                text = reader3.ReadLine();
-                this.deltaK[j] = double.Parse(text);
+                line = reader3.ReadLine();
+                this.deltaK[k] = double.Parse(line);
             }
 
             
@@ -394,8 +393,8 @@ namespace Model1TimeLimited
                             }
                             // Example: deltaS=100, Pl=5 and all three terms at 1 give Cl - Cj -
                             // 300 >= -295, that is Cl >= Cj + 5.
-                            double leftside = -3.0 * deltaS + this.Pj[l];
-                            this.conscomplete1.Add(this.model.AddGe(expr, leftside));
+                            double rightside = -3.0 * deltaS + this.Pj[l];
+                            this.conscomplete1.Add(this.model.AddGe(expr, rightside));
                         }
                         
                     }
@@ -428,8 +427,8 @@ namespace Model1TimeLimited
                             }
                             // Example: deltaS=100, Pj=4, Yjl=0 and both sums at 1 give Cj - Cl -
                             // 200 >= -196, that is Cj >= Cl + 4.
-                            double leftside = -2.0 * deltaS + this.Pj[j];
-                            this.conscomplete2.Add(this.model.AddGe(expr, leftside));
+                            double rightside = -2.0 * deltaS + this.Pj[j];
+                            this.conscomplete2.Add(this.model.AddGe(expr, rightside));
                         }
                         
                     }
@@ -442,9 +441,9 @@ namespace Model1TimeLimited
             {
                 expr = this.model.LinearNumExpr();
                 expr.AddTerm(this.Cj[j], 1.0);
-                double rigtside = (this.Pj[j] + this.rj[j]);
+                double rightside = (this.Pj[j] + this.rj[j]);
                 // A job cannot finish before its ready time plus its processing time.
-                this.conscomplete3.Add(this.model.AddGe(expr, rigtside));
+                this.conscomplete3.Add(this.model.AddGe(expr, rightside));
              
             }
 
@@ -529,7 +528,7 @@ namespace Model1TimeLimited
         /// </summary>
         internal double[,,] GetXijVariables(List<int>[] jobs)
         {
-            double[,,] array = new double[this.I, this.J, this.K];
+            double[,,] xij = new double[this.I, this.J, this.K];
             for (int i = 0; i < this.I; i++)
             {
                 for (int j = 0; j < this.J; j++)
@@ -538,13 +537,13 @@ namespace Model1TimeLimited
                     {
                         if (jobs[i].Contains(j))
                         {
-                            array[i, j, k] = this.model.GetValue(this.Xijk[i, j, k]);
+                            xij[i, j, k] = this.model.GetValue(this.Xijk[i, j, k]);
                         }
                         
                     }
                 }
             }
-            return array;
+            return xij;
         }
 
         /// <summary>
@@ -552,7 +551,7 @@ namespace Model1TimeLimited
         /// </summary>
         internal double[,] GetYjlVariables(List<int>[] jobs)
         {
-            double[,] array = new double[this.J, this.J];
+            double[,] yjl = new double[this.J, this.J];
             for (int i = 0; i < this.I; i++)
             {
                 for (int j = 0; j < this.J - 1; j++)
@@ -561,25 +560,25 @@ namespace Model1TimeLimited
                     {
                         if (jobs[i].Contains(j) && jobs[i].Contains(l))
                         {
-                            array[j, l] = this.model.GetValue(this.Yjl[j, l]);
+                            yjl[j, l] = this.model.GetValue(this.Yjl[j, l]);
                         }
                         
                     }
                 }
             }
-            return array;
+            return yjl;
         }
         /// <summary>
         /// Cj is the completion time of job j
         /// </summary>
         internal double[] GetCompletionTimes()
         {
-            double[] array = new double[this.J];
+            double[] times = new double[this.J];
             for (int j = 0; j < this.J; j++)
             {
-                array[j] = this.model.GetValue(this.Cj[j]);
+                times[j] = this.model.GetValue(this.Cj[j]);
             }
-            return array;
+            return times;
         }
 
        

@@ -13,9 +13,9 @@ namespace Model1TimeLimited
         /// </summary>
         private static void Main(string[] args)
         {
-            using StreamWriter file = new StreamWriter(@"resulttimelimitedfirstpartexcel.txt");
-            using StreamWriter writer2 = new StreamWriter(@"resulttimelimitedexcel.txt");
-            using StreamWriter writer3 = new StreamWriter(@"resulttimelimit.txt");
+            using StreamWriter resultexcelFIRSTPARTfile = new StreamWriter(@"resulttimelimitedfirstpartexcel.txt");
+            using StreamWriter resultexcelfile = new StreamWriter(@"resulttimelimitedexcel.txt");
+            using StreamWriter resultfile = new StreamWriter(@"resulttimelimit.txt");
 
             for (int instancenumber = 1; instancenumber <= 16; instancenumber++)
             {
@@ -23,17 +23,17 @@ namespace Model1TimeLimited
                 string path = @"Instances/Ins" + instancenumber;
 
                 using TextReader reader = new StreamReader(path + "/param.txt");
-                string text = "";
-                text = reader.ReadLine();
-                text = reader.ReadLine();
-                text = reader.ReadLine();
-                int I = int.Parse(text);
-                text = reader.ReadLine();
-                int J = int.Parse(text);
-                text = reader.ReadLine();
-                int K = int.Parse(text);
-                text = reader.ReadLine();
-                double V = double.Parse(text);
+                string line = "";
+                line = reader.ReadLine();
+                line = reader.ReadLine();
+                line = reader.ReadLine();
+                int I = int.Parse(line);
+                line = reader.ReadLine();
+                int J = int.Parse(line);
+                line = reader.ReadLine();
+                int K = int.Parse(line);
+                line = reader.ReadLine();
+                double V = double.Parse(line);
 
                 TimeLimited timelimited = new TimeLimited(@"Instances/Ins" + instancenumber);
                 Cplex.Status status = timelimited.SolveModel();
@@ -41,14 +41,13 @@ namespace Model1TimeLimited
                 {
                     // The full model has no incumbent, so there are no job lists to restrict to.
                     Console.WriteLine(status.ToString());
-                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
-                    writer3.WriteLine("full model: " + status.ToString());
-                    writer3.WriteLine("______________________________________________");
+                    resultfile.WriteLine("Ins" + instancenumber + "__ended ");
+                    resultfile.WriteLine("full model: " + status.ToString());
+                    resultfile.WriteLine("______________________________________________");
                     timelimited.EndModel();
                     continue;
                 }
-                double[,,] array = new double[timelimited.I, timelimited.J, timelimited.K];
-                array = timelimited.GetXijVariables();
+                double[,,] result = timelimited.GetXijVariables();
 
                 for (int i = 0; i < timelimited.I; i++)
                 {
@@ -56,9 +55,9 @@ namespace Model1TimeLimited
                     {
                         for (int k = 0; k < timelimited.K; k++)
                         {
-                            if (array[i, j, k] > 0.1)
+                            if (result[i, j, k] > 0.1)
                             {
-                                Console.WriteLine("X_" + i + "_" + j + "_" + k + ": " + array[i, j, k]);
+                                Console.WriteLine("X_" + i + "_" + j + "_" + k + ": " + result[i, j, k]);
                             }
                         }
                     }
@@ -67,12 +66,11 @@ namespace Model1TimeLimited
                 DateTime finish = System.DateTime.Now;
                 // A tick is 100 ns, so dividing by 1e7 gives seconds.
                 double duration = Convert.ToDouble(finish.Ticks - now.Ticks) / 10000000.0;
-                file.WriteLine("P" + timelimited.J + timelimited.I + timelimited.K + "_" + instancenumber + "\t" + timelimited.GetObjectiveValueofModel() + "\t" + timelimited.GetBestObj() +  "\t" +  timelimited.GetGap() * 100 +  "\t"  + duration);
+                resultexcelFIRSTPARTfile.WriteLine("P" + timelimited.J + timelimited.I + timelimited.K + "_" + instancenumber + "\t" + timelimited.GetObjectiveValueofModel() + "\t" + timelimited.GetBestObj() +  "\t" +  timelimited.GetGap() * 100 +  "\t"  + duration);
                 timelimited.EndModel();
 
 
-                List<int>[] jobs;
-                jobs = new List<int>[I];
+                List<int>[] jobs = new List<int>[I];
                 for (int j = 0; j < I; j++)
                 {
                     jobs[j] = new List<int>();
@@ -84,7 +82,7 @@ namespace Model1TimeLimited
                         for (int k = 0; k < timelimited.K; k++)
                         {
                             // Solver noise near zero must not add a job to a processor.
-                            if (array[i, j, k] > 0.5)
+                            if (result[i, j, k] > 0.5)
                             {
                                 jobs[i].Add(j);
                             }
@@ -111,14 +109,14 @@ namespace Model1TimeLimited
                     Console.WriteLine("Ins" + instancenumber + "__ended _____NEXT RUN");
                     Console.WriteLine("______________________________________________");
 
-                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
-                    writer3.WriteLine("optimal solution found");
-                    writer3.WriteLine("duration: " + firstduration);
-                    writer3.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
-                    writer3.WriteLine("bestbound: " + partialmodel.GetBestObj());
-                    writer3.WriteLine("______________________________________________");
+                    resultfile.WriteLine("Ins" + instancenumber + "__ended ");
+                    resultfile.WriteLine("optimal solution found");
+                    resultfile.WriteLine("duration: " + firstduration);
+                    resultfile.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
+                    resultfile.WriteLine("bestbound: " + partialmodel.GetBestObj());
+                    resultfile.WriteLine("______________________________________________");
 
-                    writer2.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() +  "\t" + partialmodel.GetGap() * 100 +  "\t" + firstduration);
+                    resultexcelfile.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() +  "\t" + partialmodel.GetGap() * 100 +  "\t" + firstduration);
 
                 }
 
@@ -132,9 +130,9 @@ namespace Model1TimeLimited
 
                     Console.WriteLine("______________________________________________");
 
-                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
-                    writer3.WriteLine("infeasible");
-                    writer3.WriteLine("______________________________________________");
+                    resultfile.WriteLine("Ins" + instancenumber + "__ended ");
+                    resultfile.WriteLine("infeasible");
+                    resultfile.WriteLine("______________________________________________");
 
                 }
 
@@ -149,26 +147,26 @@ namespace Model1TimeLimited
                     Console.WriteLine("Ins" + instancenumber + "__ended _____NEXT RUN");
                     Console.WriteLine("______________________________________________");
 
-                    writer3.WriteLine("Ins" + instancenumber + "__ended ");
-                    writer3.WriteLine("timelimit hit");
-                    writer3.WriteLine("duration: " + firstduration);
-                    writer3.WriteLine("gap" + partialmodel.GetGap());
-                    writer3.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
-                    writer3.WriteLine("bestbound: " + partialmodel.GetBestObj());
+                    resultfile.WriteLine("Ins" + instancenumber + "__ended ");
+                    resultfile.WriteLine("timelimit hit");
+                    resultfile.WriteLine("duration: " + firstduration);
+                    resultfile.WriteLine("gap" + partialmodel.GetGap());
+                    resultfile.WriteLine("bestinteger: " + partialmodel.GetObjectiveValueofModel());
+                    resultfile.WriteLine("bestbound: " + partialmodel.GetBestObj());
 
-                    writer3.WriteLine("______________________________________________");
+                    resultfile.WriteLine("______________________________________________");
 
-                    writer2.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() + "\t" + partialmodel.GetGap() * 100 +  "\t"   + firstduration);
+                    resultexcelfile.WriteLine("P" + partialmodel.J + partialmodel.I + partialmodel.K + "_" + instancenumber + "\t" + partialmodel.GetObjectiveValueofModel() + "\t" + partialmodel.GetBestObj() + "\t" + partialmodel.GetGap() * 100 +  "\t"   + firstduration);
 
                 }
-                file.Flush();
-                writer2.Flush();
+                resultexcelFIRSTPARTfile.Flush();
+                resultexcelfile.Flush();
                 partialmodel.EndModel();
 
             }
-            file.Close();
-            writer2.Close();
-            writer3.Close();
+            resultexcelFIRSTPARTfile.Close();
+            resultexcelfile.Close();
+            resultfile.Close();
             Console.ReadKey();
         }
    

@@ -122,55 +122,55 @@ namespace Model1TimeLimited
         {
             TextReader reader = new StreamReader(path + "/param.txt");
 
-            string text = "";
-            text = reader.ReadLine();
-            this.deltaS = double.Parse(text);
-            text = reader.ReadLine();
-            this.maxp = double.Parse(text);
-            text = reader.ReadLine();
-            this.I = int.Parse(text);
-            text = reader.ReadLine();
-            this.J = int.Parse(text);
-            text = reader.ReadLine();
-            this.K = int.Parse(text);
-            text = reader.ReadLine();
-            this.V = double.Parse(text);
+            string line = "";
+            line = reader.ReadLine();
+            this.deltaS = double.Parse(line);
+            line = reader.ReadLine();
+            this.maxp = double.Parse(line);
+            line = reader.ReadLine();
+            this.I = int.Parse(line);
+            line = reader.ReadLine();
+            this.J = int.Parse(line);
+            line = reader.ReadLine();
+            this.K = int.Parse(line);
+            line = reader.ReadLine();
+            this.V = double.Parse(line);
 
             this.Vj = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/jobsize.txt");
-            text = "";
+            line = "";
             
             for(int j = 0; j < this.J; j++)
             {
                 
-                text = reader.ReadLine();
-                this.Vj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.Vj[j] = double.Parse(line);
             }
 
 
             this.rj = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/readytime.txt");
-            text = "";
+            line = "";
 
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.rj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.rj[j] = double.Parse(line);
             }
 
             this.ej = new double[this.J];
             reader.Close();
             reader = new StreamReader(path + "/earlypenalty.txt");
-            text = "";
+            line = "";
 
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.ej[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.ej[j] = double.Parse(line);
             }
 
 
@@ -181,8 +181,8 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.tj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.tj[j] = double.Parse(line);
             }
 
 
@@ -193,8 +193,8 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader.ReadLine();
-                this.Pj[j] = double.Parse(text);
+                line = reader.ReadLine();
+                this.Pj[j] = double.Parse(line);
             }
             reader.Close();
 
@@ -204,18 +204,18 @@ namespace Model1TimeLimited
             for (int j = 0; j < this.J; j++)
             {
 
-                text = reader2.ReadLine();
-                this.dj[j] = double.Parse(text);
+                line = reader2.ReadLine();
+                this.dj[j] = double.Parse(line);
             }
 
             this.deltaK = new double[this.K];
             using TextReader reader3 = new StreamReader(path + "/DelDates.txt");
             
-            for (int j = 0; j < this.K; j++)
+            for (int k = 0; k < this.K; k++)
             {
 
-                text = reader3.ReadLine();
-                this.deltaK[j] = double.Parse(text);
+                line = reader3.ReadLine();
+                this.deltaK[k] = double.Parse(line);
             }
 
             
@@ -313,8 +313,8 @@ namespace Model1TimeLimited
                             expr.AddTerm(this.Xijk[i, l, k], -deltaS);
                         }
                         // Example: with deltaS=100 and all three terms at 1, Cl >= Cj + Pl.
-                        double leftside = -3.0 * deltaS + this.Pj[l];
-                        this.conscomplete1.Add(this.model.AddGe(expr, leftside));
+                        double rightside = -3.0 * deltaS + this.Pj[l];
+                        this.conscomplete1.Add(this.model.AddGe(expr, rightside));
                     }
                 }
             }
@@ -336,8 +336,8 @@ namespace Model1TimeLimited
                             expr.AddTerm(this.Xijk[i, l, k], -deltaS);
                         }
                         // With Yjl=0 and both jobs on processor i, Cj >= Cl + Pj.
-                        double leftside = -2.0 * deltaS + this.Pj[j];
-                        this.conscomplete2.Add(this.model.AddGe(expr, leftside));
+                        double rightside = -2.0 * deltaS + this.Pj[j];
+                        this.conscomplete2.Add(this.model.AddGe(expr, rightside));
                     }
                 }
             }
@@ -347,8 +347,8 @@ namespace Model1TimeLimited
             {
                 expr = this.model.LinearNumExpr();
                 expr.AddTerm(this.Cj[j], 1.0);
-                double rigtside = (this.Pj[j] + this.rj[j]);
-                this.conscomplete3.Add(this.model.AddGe(expr, rigtside));
+                double rightside = (this.Pj[j] + this.rj[j]);
+                this.conscomplete3.Add(this.model.AddGe(expr, rightside));
              
             }
 
@@ -422,7 +422,7 @@ namespace Model1TimeLimited
         /// </summary>
         public double[,,] GetXijVariables()
         {
-            double[,,] array = new double[this.I, this.J, this.K];
+            double[,,] xij = new double[this.I, this.J, this.K];
             for (int i = 0; i < this.I; i++)
             {
 
@@ -430,12 +430,12 @@ namespace Model1TimeLimited
                 {
                     for (int k = 0; k < this.K; k++)
                     {
-                        array[i, j, k] = this.model.GetValue(this.Xijk[i, j, k]);
+                        xij[i, j, k] = this.model.GetValue(this.Xijk[i, j, k]);
                         
                     }
                 }
             }
-            return array;
+            return xij;
         }
 
         public double GetBestObj()
