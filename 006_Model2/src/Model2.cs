@@ -145,88 +145,88 @@ namespace Model2
         /// </summary>
         private void InitializeParameters(string path)
         {
-            StreamReader sw = new StreamReader(path + "/param.txt");
-            string hg="";
-            hg = sw.ReadLine();
-            deltaS = Double.Parse(hg);
+            StreamReader reader = new StreamReader(path + "/param.txt");
+            string line="";
+            line = reader.ReadLine();
+            deltaS = Double.Parse(line);
 
 
-            hg = sw.ReadLine();
-            maxp = Double.Parse(hg);           
+            line = reader.ReadLine();
+            maxp = Double.Parse(line);           
             
 
-            hg = sw.ReadLine();
-            I = Int32.Parse(hg);
-            hg = sw.ReadLine();
+            line = reader.ReadLine();
+            I = Int32.Parse(line);
+            line = reader.ReadLine();
             // Two is added to make room for the FIRST and LAST dummy jobs.
-            J = Int32.Parse(hg)+2;
-            hg = sw.ReadLine();
-            K = Int32.Parse(hg);
-            hg = sw.ReadLine();
-            V = Double.Parse(hg);
+            J = Int32.Parse(line)+2;
+            line = reader.ReadLine();
+            K = Int32.Parse(line);
+            line = reader.ReadLine();
+            V = Double.Parse(line);
                         
             Vj = new double[J];
-            sw.Close();
-            sw = new StreamReader(path + "/jobsize.txt");
-            hg = "";            
+            reader.Close();
+            reader = new StreamReader(path + "/jobsize.txt");
+            line = "";            
             for ( int j = 1; j < J-1; j++)
             {
-                hg = sw.ReadLine();
-                Vj[j] = Double.Parse(hg);
+                line = reader.ReadLine();
+                Vj[j] = Double.Parse(line);
             }
             rj = new double[J];
-            sw.Close();
-            sw = new StreamReader(path + "/readytime.txt");
-            hg = "";
+            reader.Close();
+            reader = new StreamReader(path + "/readytime.txt");
+            line = "";
             for (int j = 1; j < J-1; j++)
             {
-                hg = sw.ReadLine();
-                rj[j] = Double.Parse(hg);
+                line = reader.ReadLine();
+                rj[j] = Double.Parse(line);
             }
             ej = new double[J];
-            sw.Close();
-            sw = new StreamReader(path + "/earlypenalty.txt");
-            hg = "";
+            reader.Close();
+            reader = new StreamReader(path + "/earlypenalty.txt");
+            line = "";
             for (int j = 1; j < J-1; j++)
             {
-                hg = sw.ReadLine();
-                ej[j] = Double.Parse(hg);
+                line = reader.ReadLine();
+                ej[j] = Double.Parse(line);
             }
-            sw.Close();
-            sw = new StreamReader(path + "/tardypenalty.txt");
+            reader.Close();
+            reader = new StreamReader(path + "/tardypenalty.txt");
             tj = new double[J];
             for (int j = 1; j < J-1; j++)
             {
-                hg = sw.ReadLine();
-                tj[j] = Double.Parse(hg);
+                line = reader.ReadLine();
+                tj[j] = Double.Parse(line);
             }
 
             Pj = new double[J];
-            sw.Close();
-            sw = new StreamReader(path + "/ProcessingTime.txt");
+            reader.Close();
+            reader = new StreamReader(path + "/ProcessingTime.txt");
            
             for (int j = 1; j < J-1; j++)
             {
-                hg = sw.ReadLine();
-                Pj[j] = Double.Parse(hg);
+                line = reader.ReadLine();
+                Pj[j] = Double.Parse(line);
             }
-            sw.Close();
+            reader.Close();
 
             dj = new double[J];
-            using StreamReader sw2 = new StreamReader(path + "/DueDate.txt");
+            using StreamReader reader2 = new StreamReader(path + "/DueDate.txt");
             
             for (int j = 1; j < J - 1; j++)
             {
-                hg = sw2.ReadLine();
-                dj[j] = Double.Parse(hg);
+                line = reader2.ReadLine();
+                dj[j] = Double.Parse(line);
             }
 
             deltaK = new double[K];
-            using StreamReader sw3 = new StreamReader(path + "/DelDates.txt");            
+            using StreamReader reader3 = new StreamReader(path + "/DelDates.txt");            
             for (int k = 0; k < K; k++)
             {
-                hg = sw3.ReadLine();
-                deltaK[k] = Double.Parse(hg);
+                line = reader3.ReadLine();
+                deltaK[k] = Double.Parse(line);
             }
            
         }
@@ -605,18 +605,18 @@ namespace Model2
         /// </summary>
         internal double[,,] GetXijVariables()
         {
-            double[,,] var = new double[I, J, K];
+            double[,,] xijk = new double[I, J, K];
             for (int i = 0; i < I; i++)
             {
                 for (int j = 1; j < J - 1; j++)
                 {
                     for (int k = 0; k < K; k++)
                     {
-                        var[i, j, k] = model.GetValue(Xijk[i, j, k]);
+                        xijk[i, j, k] = model.GetValue(Xijk[i, j, k]);
                     }
                 }
             }
-            return var;
+            return xijk;
         }
 
         /// <summary>
@@ -624,7 +624,7 @@ namespace Model2
         /// </summary>
         internal double[,,] GetYjlVariables()
         {
-            double[,,] var = new double[J, J, I];
+            double[,,] ylji = new double[J, J, I];
             for (int i = 0; i < I; i++)
             {
                 for (int j = 1; j < J; j++)
@@ -632,11 +632,11 @@ namespace Model2
                     for (int l = 0; l < J - 1; l++)
                     {
                         if (j != l && !(l == 0 && j == J - 1))
-                        var[l, j, i] = model.GetValue(Ylji[l, j, i]);                        
+                        ylji[l, j, i] = model.GetValue(Ylji[l, j, i]);                        
                     }
                 }
             }
-            return var;
+            return ylji;
         }
 
         internal double[] GetCompletionTimes()

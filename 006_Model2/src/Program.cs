@@ -37,45 +37,43 @@ namespace Model2
                 DateTime StartTime = DateTime.Now;
                 // The timing starts before construction, so file reading and model building are
                 // counted in the reported duration.
-                Model2 q = new Model2(@"Instances/Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
+                Model2 model2 = new Model2(@"Instances/Ins" + i, valid1, valid2, valid3, xbranching, ybranching);
 
 
-                Cplex.Status a = q.SolveModel();
+                Cplex.Status status = model2.SolveModel();
 
                 // Optimal is reached only when the gap closes to zero, because the gap tolerance
                 // is 0.
-                if (a == Cplex.Status.Optimal)
+                if (status == Cplex.Status.Optimal)
                 {
-                    Console.WriteLine(a.ToString());
-                    double[, ,] XX = new double[q.I, q.J, q.K];
-                    XX = q.GetXijVariables();
+                    Console.WriteLine(status.ToString());
+                    double[, ,] X = model2.GetXijVariables();
 
-                    for (int i1 = 0; i1 < q.I; i1++)
+                    for (int i1 = 0; i1 < model2.I; i1++)
                     {
-                        for (int j1 = 0; j1 < q.J; j1++)
+                        for (int j1 = 0; j1 < model2.J; j1++)
                         {
-                            for (int k1 = 0; k1 < q.K; k1++)
+                            for (int k1 = 0; k1 < model2.K; k1++)
                             {
                                 // A positive test is used for binary values that CPLEX may return
                                 // as small fractional numbers.
-                                if (XX[i1, j1, k1] > 0)
+                                if (X[i1, j1, k1] > 0)
                                 {
 
-                                    Console.WriteLine("X_" + i1 + "_" + j1 + "_" + k1 + ": " + XX[i1, j1, k1]);
+                                    Console.WriteLine("X_" + i1 + "_" + j1 + "_" + k1 + ": " + X[i1, j1, k1]);
                                 }
                             }
                         }
                     }
 
-                    double[, ,] Y = new double[q.J, q.J, q.I];
-                    Y = q.GetYjlVariables();
-                    for (int j1 = 0; j1 < q.J; j1++)
+                    double[, ,] Y = model2.GetYjlVariables();
+                    for (int j1 = 0; j1 < model2.J; j1++)
                     {
-                        for (int i1 = 0; i1 < q.I; i1++)
+                        for (int i1 = 0; i1 < model2.I; i1++)
                         {
                             
                             // j2 starts at 1 because no arc ends at FIRST.
-                            for (int j2 = 1; j2 < q.J; j2++)
+                            for (int j2 = 1; j2 < model2.J; j2++)
                                 if (Y[j1, j2, i1] > 0)
                                 {
                                     Console.WriteLine("Y_" + j1 + "_" + j2 + "_" + i1 + ": " + Y[j1, j2, i1]);
@@ -83,16 +81,15 @@ namespace Model2
                         }
                     }
 
-                    double[] comp = new double[q.J];
-                    comp = q.GetCompletionTimes();
+                    double[] comp = model2.GetCompletionTimes();
 
-                    for (int i1 = 1; i1 < q.J - 1; i1++)
+                    for (int i1 = 1; i1 < model2.J - 1; i1++)
                     {
 
                         Console.WriteLine("C_" + i1 + ":" + comp[i1]);
                     }
 
-                    Console.WriteLine("obj: " + q.GetObjectiveValueofModel());
+                    Console.WriteLine("obj: " + model2.GetObjectiveValueofModel());
                     DateTime enddate = DateTime.Now;
 
                     // One tick is 100 ns, so dividing by 10,000,000 gives seconds. For example,
@@ -107,13 +104,13 @@ namespace Model2
                     sw.WriteLine("Ins" + i + "__ended ");
                     sw.WriteLine("optimal solution found");
                     sw.WriteLine("duration: " + duration);
-                    sw.WriteLine("bestinteger: " + q.GetObjectiveValueofModel());
-                    sw.WriteLine("bestbound: " + q.GetBestObj());
+                    sw.WriteLine("bestinteger: " + model2.GetObjectiveValueofModel());
+                    sw.WriteLine("bestbound: " + model2.GetBestObj());
                     sw.WriteLine("______________________________________________");
-                    sw2.WriteLine("P" + q.J + "" + q.I + "" + q.K + "_" + i + "\t" + q.GetObjectiveValueofModel() + "\t" + q.GetBestObj() + "\t" + q.GetGap() * 100 + "\t" + duration);
+                    sw2.WriteLine("P" + model2.J + "" + model2.I + "" + model2.K + "_" + i + "\t" + model2.GetObjectiveValueofModel() + "\t" + model2.GetBestObj() + "\t" + model2.GetGap() * 100 + "\t" + duration);
                 }
                 else
-                    if (a == Cplex.Status.Feasible)
+                    if (status == Cplex.Status.Feasible)
                     {
                         Console.WriteLine("timelimit hit");
 
@@ -125,7 +122,7 @@ namespace Model2
                         Console.WriteLine("Ins" + i + "__ended _____NEXT RUN");
 
                         Console.WriteLine("______________________________________________");
-                        if (a == Cplex.Status.Feasible)
+                        if (status == Cplex.Status.Feasible)
                         {
                             Console.WriteLine("timelimit hit");
 
@@ -138,11 +135,11 @@ namespace Model2
                             sw.WriteLine("Ins" + i + "__ended ");
                             sw.WriteLine("timelimit hit");
                             sw.WriteLine("duration: " + duration);
-                            sw.WriteLine("gap" + q.GetGap());
-                            sw.WriteLine("bestinteger: " + q.GetObjectiveValueofModel());
-                            sw.WriteLine("bestbound: " + q.GetBestObj());
+                            sw.WriteLine("gap" + model2.GetGap());
+                            sw.WriteLine("bestinteger: " + model2.GetObjectiveValueofModel());
+                            sw.WriteLine("bestbound: " + model2.GetBestObj());
                             sw.WriteLine("______________________________________________");
-                            sw2.WriteLine("P" + q.J + "" + q.I + "" + q.K + "_" + i + "\t" + q.GetObjectiveValueofModel() + "\t" + q.GetBestObj() + "\t" + q.GetGap() * 100 + "\t" + duration);
+                            sw2.WriteLine("P" + model2.J + "" + model2.I + "" + model2.K + "_" + i + "\t" + model2.GetObjectiveValueofModel() + "\t" + model2.GetBestObj() + "\t" + model2.GetGap() * 100 + "\t" + duration);
                            
                         }
                     }
@@ -160,7 +157,7 @@ namespace Model2
                         sw.WriteLine("______________________________________________");
                     }
                 // Each model is ended before the next instance to release CPLEX resources.
-                q.EndModel();
+                model2.EndModel();
             }
             sw.Close();
             sw2.Close();
